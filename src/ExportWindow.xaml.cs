@@ -1,0 +1,24 @@
+using MahApps.Metro.Controls;
+using ModernMessageBoxLib;
+using System.Windows;
+using System.Windows.Controls;
+using VELSAZO.Editor.ViewModels;
+
+namespace VELSAZO.Editor
+{
+    /// <summary>
+    /// ExportWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class ExportWindow : MetroWindow
+    {
+
+        public ExportWindow()
+        {
+            InitializeComponent();
+            // Each window gets its own new ExportViewModel as its DataContext.
+            DataContext = new ExportViewModel();
+        }
+
+     
+    }
+}

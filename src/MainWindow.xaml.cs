@@ -1,0 +1,129 @@
+using MahApps.Metro;
+using MahApps.Metro.Controls;
+using Microsoft.Win32;
+using ModernMessageBoxLib;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Drawing;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Interop;
+using System.Windows.Shapes;
+using Unosquare.FFME;
+using Unosquare.FFME.Common;
+using VELSAZO.Editor.Common;
+using VELSAZO.Editor.ViewModels;
+using Rectangle = System.Windows.Shapes.Rectangle; 
+using System.ComponentModel;
+using NAudio.Wave;
+using FFmpeg.NET;
+using System.Runtime.CompilerServices;
+using FFMpegCore.FFMPEG.Argument;
+using FFMpegCore.FFMPEG.Enum;
+
+namespace VELSAZO.Editor
+{
+    /// <summary>
+    /// MainWindow.xaml 的交互逻辑
+    /// </summary>
+    public partial class MainWindow : MetroWindow
+    {
+        private readonly ViewModels.RootViewModel vm;
+        public MainWindow()
+        {
+            InitializeComponent();
+            vm = (ViewModels.RootViewModel)DataContext;
+            InitializeMediaEvents();
+        }
+
+        private void OnMediaFFmpegMessageLogged(object sender, MediaLogMessageEventArgs e)
+        {
+            // Only warnings and errors pass, and the non-standard frame rate message is dropped.
+            if (e.MessageType != MediaLogMessageType.Warning && e.MessageType != MediaLogMessageType.Error)
+                return;
+            if (!string.IsNullOrWhiteSpace(e.Message)&&e.Message.ContainsOrdinal("Using non-standard frame rate"))
+                return;
+
+        }
+
+        private void MetroWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            
+        }
+
+        #region All Media Events
+
+        private void InitializeMediaEvents()
+        {
+            // A static event, so this handler receives log messages from every MediaElement.
+            Unosquare.FFME.MediaElement.FFmpegMessageLogged += OnMediaFFmpegMessageLogged;
+        } 
+        private void OnMediaClosed(object sender, EventArgs e)
+        {
+            lock (RecorderSyncLock)
+            {
+            }
+            vm.IsPlay.Value = false;
+        }
+
+        private void OnMediaStateChanged(object sender, MediaStateChangedEventArgs e)
+        {
+            var mediaState =  e.MediaState;
+            // Close and Stop both clear IsPlay; other states leave it as it is.
+            if (mediaState==MediaPlaybackState.Close||mediaState==MediaPlaybackState.Stop)
+                vm.IsPlay.Value = false;
+        }
+
+        #endregion
+
+        bool isFullscreen = false;
+        GridLength oh1;
+        GridLength ow1;
+
+        private void ToggleFullscreen(object sender, RoutedEventArgs e)
+        {
+            if (!isFullscreen)
+            {
+                isFullscreen = true;
+                ShowTitleBar = false;
+                IgnoreTaskbarOnMaximize = true;
+                ShowCloseButton = false;
+                ResizeMode = ResizeMode.NoResize;
+                WindowState = WindowState.Maximized;
+                // The timeline height and option column width are saved before collapsing so the
+                // else branch can restore them.
+                oh1 = timeliner.Height;
+                ow1 = optc.Width;
+                // Lifts the 600 cap to the current window height so the preview can fill the
+                // screen.
+                optr.MaxHeight = Height;
+                border1.Height = new GridLength(0);
+                timeliner.Height = new GridLength(0);
+                optc.Width = new GridLength(0);
+                border2.Width = new GridLength(0);
+                mc.Margin = new Thickness(0);
+                playc.MaxWidth = Width;
+            }
+            else
+            {
+                isFullscreen = false;
+                ShowCloseButton = true;
+                ShowTitleBar = true;
+                WindowState = WindowState.Normal;
+                IgnoreTaskbarOnMaximize = false;
+                ResizeMode = ResizeMode.CanResize;
+                // These fixed values must match MainWindow.xaml: 600, 700, 2 and margin
+                // 15,15,15,50.
+                optr.MaxHeight = 600;
+                timeliner.Height = oh1;
+                border1.Height = new GridLength(2);
+                playc.MaxWidth = 700;
+                optc.Width = ow1;
+                border2.Width = new GridLength(2);
+                mc.Margin = new Thickness(15, 15, 15, 50);
+            }
+        }
+        private readonly object RecorderSyncLock = new object();
+    }
+}

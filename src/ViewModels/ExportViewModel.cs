@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Linq;
+using System.Reactive.Linq;
+using System.Windows;
+using System.Windows.Forms;
+using Reactive.Bindings;
+using VELSAZO.Editor.Core;
+using ValidationResult = System.Windows.Controls.ValidationResult;
+
+namespace VELSAZO.Editor.ViewModels
+{
+    public class ExportViewModel : BindableBase
+    {
+        private bool? dialogResult;
+
+        public bool? DialogResult
+        {
+            get => dialogResult;
+            set
+            {
+                if (dialogResult == value)
+                {
+                    return;
+                }
+
+                dialogResult = value;
+                RaisePropertyChanged();
+            }
+        }
+
+        public List<string> ViewExportTypes { get; }
+        public List<string> ViewVidoeSize { get; }
+        public List<int> ViewVidoeSpeed { get; }
+        public List<int> ViewVidoeFps { get; }
+        public ReactiveCollection<int> ViewAudioSpeed { get; }
+        public List<int> ViewAudioCy { get; }
+        public ReactiveProperty<bool> IsVidoe { get; }
+        public ReactiveProperty<bool> ShowAudioSpeed { get; }
+        public ReactiveProperty<string> ExportType { get; }
+        public ReactiveProperty<string> SaveName { get; }
+        public ReactiveProperty<string> SavePath { get; }
+        public ReactiveProperty<string> VidoeSize { get; }
+        public ReactiveProperty<int> VidoeSpeed { get; }
+        public ReactiveProperty<int> VidoeFps { get; }
+        public ReactiveProperty<VidieQuality> Quality { get; }
+        public ReactiveProperty<int> AudioSpeed { get; }
+        public ReactiveProperty<int> AudioCy { get; }
+        public ReactiveProperty<int> Channel { get; }
+        public ReactiveProperty<AudioType> AuType { get; }
+
+        public ExportViewModel()
+        {
+            ViewExportTypes = new List<string>
+            {
+                "MP4",
+                "AVI",
+                "FLV",
+                "MOV",
+                "仅导出音频"
+            };
+            ViewVidoeSize = new List<string>
+            {
+                "640x360",
+                "720x405",
+                "800x450",
+                "1024x576",
+                "1280x720",
+                "1920x1080"
+            };
+
+            ViewVidoeSpeed = new List<int>
+            {
+                1000,
+                1500, 2000, 3000, 4000, 5000, 6000, 7000, 8000, 10000, 16000, 40000, 80000
+            };
+
+            ViewVidoeFps = new List<int> {10, 15, 20, 25, 30, 50, 60};
+            ViewAudioSpeed = new ReactiveCollection<int>
+            {
+                48, 96, 128, 192, 256, 320
+            };
+
+            ViewAudioCy = new List<int> {8000, 12000, 16000, 22050, 32000, 44100,48000};
+
+            IsVidoe = new ReactiveProperty<bool>(true);
+            ShowAudioSpeed = new ReactiveProperty<bool>(true);
+            ExportType = new ReactiveProperty<string>("MP4");
+            // With IgnoreInitialValidationError the empty name shows no "必填" error until a value
+            // changes or OK forces validation.
+            SaveName = new ReactiveProperty<string>(mode: ReactivePropertyMode.IgnoreInitialValidationError);
+            SavePath = new ReactiveProperty<string>(mode: ReactivePropertyMode.IgnoreInitialValidationError);
+            // Assigned after construction so the remembered folder fills the box and runs
+            // validation, without the initial-error suppression hiding an empty remembered path.
+            SavePath.Value = Config.Instance.SavePath;
+            VidoeSize = new ReactiveProperty<string>("1920x1080");
+            VidoeSpeed = new ReactiveProperty<int>(8000);
+            VidoeFps = new ReactiveProperty<int>(30);
+            Quality = new ReactiveProperty<VidieQuality>(VidieQuality.Fast);
+            AudioSpeed = new ReactiveProperty<int>(192);
+            AudioCy = new ReactiveProperty<int>(48000);
+            Channel = new ReactiveProperty<int>(1);
+            AuType = new ReactiveProperty<AudioType>(AudioType.MP3);
+            CloseCommand = new ReactiveCommand();
+            OKCommand = new ReactiveCommand();
+            SelectPathCommand = new ReactiveCommand();
+
+            OKCommand.Subscribe(() => { OK(); });
+            CloseCommand.Subscribe(() => { Close(); });
+            SelectPathCommand.Subscribe(() => { SelectPath(); });
+
+            SaveName.SetValidateNotifyError(x => string.IsNullOrWhiteSpace(x) ? "必填" : null);
+            SavePath.SetValidateNotifyError(x => string.IsNullOrWhiteSpace(x) ? "必填" : null);
+
+            ExportType.Subscribe(s =>
+            {
+                // Any type other than the last entry of ViewExportTypes counts as video; the match
+                // is on the exact display string, so renaming that entry in the list without
+                // changing it here would make audio-only export impossible to select.
+                IsVidoe.Value = s != "仅导出音频";
+            });
+
+            AuType.Subscribe(s =>
+            {
+                if (s == AudioType.WMA)
+                {
+                    // The WMA list starts at 24 and the MP3 list at 16. The Contains check keeps
+                    // repeated selections of the same type from inserting a duplicate, and Remove
+                    // on an absent value is a no-op, so switching back and forth leaves exactly
+                    // one low entry.
+                    if (!ViewAudioSpeed.Contains(24))
+                    {
+                        ViewAudioSpeed.Insert(0, 24);
+                    }
+                    ViewAudioSpeed.Remove(16);
+                    ShowAudioSpeed.Value = true;
+                }
+                else if (s == AudioType.MP3)
+                {
+                    if (!ViewAudioSpeed.Contains(16))
+                    {
+                        ViewAudioSpeed.Insert(0, 16);
+                    }
+                    ViewAudioSpeed.Remove(24);
+                    ShowAudioSpeed.Value = true;
+                }
+                else
+                {
+                    // For any other audio type the bitrate list is hidden, but AudioSpeed keeps
+                    // its last value.
+                    ShowAudioSpeed.Value = false;
+                }
+            });
+
+            // Picking a quality overwrites any bitrate the user chose by hand, and it runs once at
+            // construction, so the initial Fast sets VidoeSpeed to 8000 again. Any quality other
+            // than High or Fast maps to 10000.
+            Quality.Subscribe(s =>
+            {
+                if (s==VidieQuality.High)
+                {
+                    VidoeSpeed.Value = 6000;  
+                }
+                else if (s== VidieQuality.Fast)
+                {
+                    VidoeSpeed.Value = 8000;  
+                }
+                else
+                {
+                    
+                    VidoeSpeed.Value = 10000;  
+                }
+            });
+        }
+        public ReactiveCommand CloseCommand { get; }
+        private void Close()
+        {
+           // Closes the first open ExportWindow found, not necessarily the one bound to this
+           // instance, and does nothing if none is open.
+           var window= System.Windows.Application.Current.Windows.OfType<ExportWindow>().FirstOrDefault();
+           window?.Close();
+        }
+
+        public ReactiveCommand OKCommand { get; }
+        private void OK()
+        {
+            // Validation is forced because an untouched field would otherwise still report no
+            // errors.
+            SaveName.ForceValidate();
+            SavePath.ForceValidate();
+            if (SaveName.HasErrors || SavePath.HasErrors)
+            {
+                return;
+            }
+            // DialogResult is set before closing so a caller reading it after the window closes
+            // sees true. Cancel leaves it null.
+            this.DialogResult = true;
+            Close();
+        }
+        public ReactiveCommand SelectPathCommand { get; }
+        private void SelectPath()
+        {
+            FolderBrowserDialog dialog = new FolderBrowserDialog();
+            var r=dialog.ShowDialog();
+            if (r==System.Windows.Forms.DialogResult.OK)
+            {
+                SavePath.Value = dialog.SelectedPath;
+                // The folder is saved to config only when the user confirms the browser dialog, so
+                // cancelling keeps both the field and the stored path unchanged.
+                Config.Instance.SavePath = SavePath.Value;
+                Config.Save();
+            }
+        }
+    }
+}
