@@ -1,6 +1,5 @@
 using Unosquare.FFME;
 using FFmpeg.AutoGen;
-using ModernMessageBoxLib;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -11,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using VELSAZO.Editor.Common;
-using VELSAZO.Editor.Model;
 using VELSAZO.Editor.ViewModels;
 using VELSAZO.Editor.Windows;
 
@@ -44,7 +42,7 @@ namespace VELSAZO.Editor
             Library.EnableWpfMultiThreadedVideo = !Debugger.IsAttached;
             AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
             // FFMpegCore is pointed at the same folder, so both libraries use one set of binaries.
-            FFMpegCore.FFMPEG.FFMpegOptions.Configure(new FFMpegCore.FFMPEG.FFMpegOptions { RootDirectory = Library.FFmpegDirectory });
+            FFMpegCore.GlobalFFOptions.Configure(new FFMpegCore.FFOptions { BinaryFolder = Library.FFmpegDirectory });
         }
 
         public static bool IsInDesignMode

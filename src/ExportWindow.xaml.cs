@@ -1,5 +1,4 @@
 using MahApps.Metro.Controls;
-using ModernMessageBoxLib;
 using System.Windows;
 using System.Windows.Controls;
 using VELSAZO.Editor.ViewModels;

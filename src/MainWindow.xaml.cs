@@ -1,7 +1,5 @@
-using MahApps.Metro;
 using MahApps.Metro.Controls;
 using Microsoft.Win32;
-using ModernMessageBoxLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -19,8 +17,6 @@ using System.ComponentModel;
 using NAudio.Wave;
 using FFmpeg.NET;
 using System.Runtime.CompilerServices;
-using FFMpegCore.FFMPEG.Argument;
-using FFMpegCore.FFMPEG.Enum;
 
 namespace VELSAZO.Editor
 {

@@ -1,6 +1,5 @@
 using Newtonsoft.Json.Linq;
 using VELSAZO.Editor.Core;
-using VELSAZO.Editor.Helper;
 
 namespace VELSAZO.Editor.ViewModels
 {

@@ -565,8 +565,8 @@ namespace VELSAZO.Editor.ViewModels
 
             IsDoing.Value = true;
 
-            var inputFile = new MediaFile(openfile.FileName);
-            var metadata = await _ffmpegnet.GetMetaDataAsync(inputFile);
+            var inputFile = new InputFile(openfile.FileName);
+            var metadata = await _ffmpegnet.GetMetaDataAsync(inputFile, default);
             (int w, int h) = Util.ToSize(metadata.VideoData.FrameSize);
 
             // Thumbnail generation runs off the UI thread. The list update and clearing IsDoing go
@@ -599,7 +599,7 @@ namespace VELSAZO.Editor.ViewModels
                 options.Seek = TimeSpan.FromSeconds(1);
                 options.CustomWidth = 140;
                 //取第1秒画面当封面
-                await _ffmpegnet.GetThumbnailAsync(inputFile, new MediaFile(outputFile), options);
+                await _ffmpegnet.GetThumbnailAsync(inputFile, new OutputFile(outputFile), options, default);
                 file.Thumbnail = outputFile.FullName;
                 file.Update();
                 Application.Current.Dispatcher.Invoke(() =>
@@ -762,7 +762,7 @@ namespace VELSAZO.Editor.ViewModels
                 var options = new ConversionOptions();
                 options.Seek = newStart;
                 options.CustomWidth = 140;
-                await _ffmpegnet.GetThumbnailAsync(new MediaFile(videoEntry.Resource), new MediaFile(outputFile), options);
+                await _ffmpegnet.GetThumbnailAsync(new InputFile(videoEntry.Resource), new OutputFile(outputFile), options, default);
                 //复制实体
                 var addVideoEntry = mapper.Map<VideoEntry>(videoEntry.Clone());
                 addVideoEntry.Id = eid;

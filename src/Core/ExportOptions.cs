@@ -1,0 +1,17 @@
+namespace VELSAZO.Editor.Core
+{
+    public enum VidieQuality
+    {
+        High,
+        Fast
+    }
+
+    /// <summary>
+    /// The name, in lower case, is the exported file's extension.
+    /// </summary>
+    public enum AudioType
+    {
+        MP3,
+        WMA
+    }
+}

@@ -1,0 +1,8 @@
+namespace VELSAZO.Editor.Entities
+{
+    public enum TrackType
+    {
+        Video,
+        Word
+    }
+}
