@@ -16,6 +16,8 @@ namespace VELSAZO.Editor
             InitializeComponent();
             // Each window gets its own new ExportViewModel as its DataContext.
             DataContext = new ExportViewModel();
+            // OK sets the view model's DialogResult; the window's follows, so ShowDialog returns it.
+            ((ExportViewModel)DataContext).PropertyChanged += (s, e) => DialogResult = ((ExportViewModel)s).DialogResult;
         }
 
      

@@ -71,9 +71,6 @@ namespace VELSAZO.Editor.Controls
             {
                 for (int i = 0; i <= count; i++)
                 {
-                    // The offset advances before drawing, so the first tick sits at x = 10, not at
-                    // 0.
-                    currentOffset += tickFrequencySize;
                     // Every tenth tick is long and labelled with TickFrequency × i seconds. With
                     // the default of 6, i = 10 reads 00:01:00. The hh format drops whole days.
                     if (i % 10 == 0)
@@ -95,6 +92,9 @@ namespace VELSAZO.Editor.Controls
                         context.BeginFigure(new Point(currentOffset, actualHeight), false, false);
                         context.LineTo(new Point(currentOffset, tickHeight), true, false);
                     }
+                    // The offset advances after drawing, so the first tick sits at x = 0, where the
+                    // timeline puts time 0.
+                    currentOffset += tickFrequencySize;
                 }
             }
 

@@ -206,17 +206,16 @@ namespace VELSAZO.Editor.ViewModels
         }
 
         /// <summary>
-        /// The button is disabled right away so a double click cannot send two texts. Note that the
-        /// outer await returns as soon as the inner async lambda reaches its first await, so the
-        /// final line can re-enable the button while the countdown is still running.
+        /// The button is disabled right away so a double click cannot send two texts. It is enabled
+        /// again when the request fails, or when the countdown ends.
         /// </summary>
         public async Task GetCodeAsync()
         {
             CanGetCode.Value = false;
-            await Task.Factory.StartNew(async () =>
+            var sent = await Task.Factory.StartNew(async () =>
             {
                 var (success, result) = UrlHelp.Get($"{UrlHelp.BaseUrl}?class=Sms&type=getMsm&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&phone={TelNum.Value}");
-                if (!success) return;
+                if (!success) return false;
                 JToken json = JsonConvert.DeserializeObject(result) as JToken;
                 if (json.HasValues && json.Value<bool>("success"))
                 {
@@ -246,9 +245,12 @@ namespace VELSAZO.Editor.ViewModels
                             second--;
                         }
                     }, toSource.Token);
+                    return true;
                 }
-            });
-            CanGetCode.Value = true;
+                return false;
+            }).Unwrap();
+            // Once the code is sent, the countdown's end enables the button.
+            if (!sent) CanGetCode.Value = true;
         }
 
         public async Task ShowWechatLoginAsync()

@@ -41,6 +41,7 @@ namespace VELSAZO.Editor.ViewModels
 
         private double tickFrequency = 6.0;
         private DispatcherTimer _timer;
+        private readonly Stopwatch playClock = new Stopwatch();
         private WordEntry CloneWordEntry;
         IMapper mapper;
         private Voe voe;
@@ -252,9 +253,8 @@ namespace VELSAZO.Editor.ViewModels
             LogoutCommand.Subscribe(async () => await LogoutAsync());
             TimeLine100Comand = new ReactiveCommand<double>().WithSubscribe(w => TimeLine100(w));
 
-            // Merge emits whichever source changed last. The enabled state follows the most recent
-            // change of either IsPlay or SelectEntry; it is not the AND of both.
-            var WordCommandEnabled = Observable.Merge(IsPlay.Select(o => !o), SelectEntry.Select(o => o != null));
+            // Enabled only while not playing and an entry is selected.
+            var WordCommandEnabled = IsPlay.CombineLatest(SelectEntry, (play, entry) => !play && entry != null);
 
             CutApartCommand = WordCommandEnabled.ToAsyncReactiveCommand().WithSubscribe(()=> CutApartAsync());
             EntityRemoveCommand = WordCommandEnabled.ToReactiveCommand().WithSubscribe(() => EntityRemove());
@@ -312,10 +312,10 @@ namespace VELSAZO.Editor.ViewModels
         {
             if (IsPlay.Value)
             {
-                // Each 15 ms tick adds exactly 0.015 s. Playback position therefore follows tick
-                // count, not wall-clock time, and falls behind whenever the dispatcher delivers
-                // ticks late.
-                Postion += 0.015;
+                // Each tick adds the time that really passed since the last one, so the position
+                // keeps up with the clock and the sound even when ticks come late.
+                Postion += playClock.Elapsed.TotalSeconds;
+                playClock.Restart();
                 // Visibility and seek positions are recomputed on every tick from the new
                 // position.
                 CheckVidio(Postion);
@@ -336,6 +336,7 @@ namespace VELSAZO.Editor.ViewModels
             else
             {
                 _timer.Start();
+                playClock.Restart();
             }
             IsPlay.Value = _timer.IsEnabled;
         }
@@ -435,6 +436,7 @@ namespace VELSAZO.Editor.ViewModels
             if (oldv)
             {
                 _timer.Start();
+                playClock.Restart();
             }
             IsPlay.Value = _timer.IsEnabled;
         }
@@ -475,9 +477,9 @@ namespace VELSAZO.Editor.ViewModels
                 }
                 else
                 {
-                    // Offset into the clip is timeline time minus the clip's start. With Start =
-                    // 10 s and ts = 12.5 s, the player seeks to 2.5 s.
-                    var nst = ts - entriy.Start;
+                    // Offset into the clip is its In plus timeline time minus the clip's start.
+                    // With In = 4 s, Start = 10 s and ts = 12.5 s, the player seeks to 6.5 s.
+                    var nst = entriy.In + (ts - entriy.Start);
                     // MediaElement and player state are touched through the dispatcher because the
                     // caller may not be on the UI thread.
                     Application.Current.Dispatcher.Invoke(() =>
@@ -1178,6 +1180,7 @@ namespace VELSAZO.Editor.ViewModels
                 var m = Videos[acstate.Entries[0].Id];
                 MediaVideo.Children.Remove(m);
                 Videos.Remove(acstate.Entries[0].Id);
+                Voe.RemoveEntry(acstate.Entries[0]);
                 AudioPlayers.Remove(acstate.Entries[0].Id);
             }
             else if (acstate.Cause == EditAction.RemoveVidoe)
