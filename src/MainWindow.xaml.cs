@@ -10,7 +10,11 @@ using System.Windows.Interop;
 using System.Windows.Shapes;
 using Unosquare.FFME;
 using Unosquare.FFME.Common;
+using System.Windows.Controls.Primitives;
 using VELSAZO.Editor.Common;
+using VELSAZO.Editor.Controls;
+using VELSAZO.Editor.Core;
+using VELSAZO.Editor.Entities;
 using VELSAZO.Editor.ViewModels;
 using Rectangle = System.Windows.Shapes.Rectangle; 
 using System.ComponentModel;
@@ -47,6 +51,63 @@ namespace VELSAZO.Editor
         {
             
         }
+
+        #region Events that the view model's commands take
+
+        private void MetroWindow_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            if (e.WidthChanged) vm.TimeLine100Comand.Execute(e.NewSize.Width);
+        }
+
+        private void Mpos_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            vm.PsValueChangedCommand.Execute(e);
+        }
+
+        private void Mpos_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            vm.PsPreviewKeyDownCommand.Execute();
+        }
+
+        private void Mpos_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            vm.PsPreviewKeyUpCommand.Execute();
+        }
+
+        private void Timeline_PreviewMouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            vm.TlPreviewMouseUpCommand.Execute();
+        }
+
+        private void Words_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            vm.SelectionChangedCommand.Execute(e);
+        }
+
+        /// <summary>
+        /// A clip moved or resized on the timeline gets its new Start, and In or Out from the edge
+        /// that was dragged; then the item follows its entry again.
+        /// </summary>
+        private void Timeline_DragCompleted(object sender, DragCompletedEventArgs e)
+        {
+            var thumb = e.OriginalSource as Thumb;
+            var item = thumb?.FindVisualParent<TimelineItem>();
+            if (!(item?.DataContext is Entry entry)) return;
+            var start = TimeSpan.FromSeconds(Canvas.GetLeft(item) / Config.Instance.Swidth);
+            if (thumb is RThumb && thumb.HorizontalAlignment == HorizontalAlignment.Left)
+            {
+                entry.In += start - entry.Start;
+            }
+            else if (thumb is RThumb)
+            {
+                entry.Out = entry.In + TimeSpan.FromSeconds(item.Width / Config.Instance.Swidth);
+            }
+            entry.Start = start;
+            item.ClearValue(Canvas.LeftProperty);
+            item.ClearValue(WidthProperty);
+        }
+
+        #endregion
 
         #region All Media Events
 
