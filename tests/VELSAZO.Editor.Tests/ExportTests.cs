@@ -23,13 +23,19 @@ namespace VELSAZO.Editor.Tests
         public ExportTests()
         {
             Directory.CreateDirectory(folder);
-            var clip = Path.Combine(folder, "clip.mp4");
-            var ffmpeg = Process.Start("ffmpeg", $"-v error -f lavfi -i testsrc=size=320x240:rate=25:duration=4 -f lavfi -i sine=duration=4 -shortest \"{clip}\"");
-            ffmpeg.WaitForExit();
-            Assert.Equal(0, ffmpeg.ExitCode);
+            var clip = MakeClip("-f lavfi -i sine=duration=4 -shortest");
             voe.AddEntryVideo(new VideoEntry { Id = "b", Resource = clip, Start = TimeSpan.FromSeconds(1.5), In = TimeSpan.FromSeconds(2), Out = TimeSpan.FromSeconds(4) }, true);
             voe.AddEntryVideo(new VideoEntry { Id = "a", Resource = clip, Start = TimeSpan.Zero, In = TimeSpan.Zero, Out = TimeSpan.FromSeconds(1.5) }, true);
             voe.AddEntryWord(new WordEntry { Id = "w", Text = "It's 10:00 你好", Start = TimeSpan.FromSeconds(1), Out = TimeSpan.FromSeconds(2) });
+        }
+
+        private string MakeClip(string sound)
+        {
+            var clip = Path.Combine(folder, Guid.NewGuid().ToString("N") + ".mp4");
+            var ffmpeg = Process.Start("ffmpeg", $"-v error -f lavfi -i testsrc=size=320x240:rate=25:duration=4 {sound} \"{clip}\"");
+            ffmpeg.WaitForExit();
+            Assert.Equal(0, ffmpeg.ExitCode);
+            return clip;
         }
 
         public void Dispose()
@@ -59,6 +65,17 @@ namespace VELSAZO.Editor.Tests
             Assert.Equal(22050, media.PrimaryAudioStream.SampleRateHz);
             Assert.Equal(1, media.PrimaryAudioStream.Channels);
             Assert.InRange(media.Duration.TotalSeconds, 3.4, 3.7);
+        }
+
+        [Fact]
+        public async Task AClipWithoutSoundGivesSilence()
+        {
+            voe.AddEntryVideo(new VideoEntry { Id = "c", Resource = MakeClip(""), Start = TimeSpan.FromSeconds(3.5), Out = TimeSpan.FromSeconds(1) }, true);
+            var file = Path.Combine(folder, "out.mp3");
+            await voe.ExportAudioAsync(file, 44100, 2, 128);
+            var media = await FFProbe.AnalyseAsync(file);
+            Assert.Equal(2, media.PrimaryAudioStream.Channels);
+            Assert.InRange(media.Duration.TotalSeconds, 4.4, 4.7);
         }
     }
 }
