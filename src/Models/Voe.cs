@@ -197,6 +197,8 @@ namespace VELSAZO.Editor.Models
         public async Task ExportVidoeAsync(string file, string type, string size, int bitrate, int fps)
         {
             (int w, int h) = Util.ToSize(size);
+            // pad and the yuv420p encoders need even sides, so 720x405 gives 720x404
+            (w, h) = (w - w % 2, h - h % 2);
             var clips = Videos.OrderBy(o => o.Start).ToList();
             var graph = new StringBuilder();
             var concat = new StringBuilder();

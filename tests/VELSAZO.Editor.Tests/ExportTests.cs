@@ -47,10 +47,10 @@ namespace VELSAZO.Editor.Tests
         public async Task VideoHasTheChosenSizeAndThePiecesLength()
         {
             var file = Path.Combine(folder, "out.mov");
-            await voe.ExportVidoeAsync(file, "MOV", "640x360", 1000, 25);
+            await voe.ExportVidoeAsync(file, "MOV", "720x405", 1000, 25);
             var media = await FFProbe.AnalyseAsync(file);
-            Assert.Equal(640, media.PrimaryVideoStream.Width);
-            Assert.Equal(360, media.PrimaryVideoStream.Height);
+            Assert.Equal(720, media.PrimaryVideoStream.Width);
+            Assert.Equal(404, media.PrimaryVideoStream.Height);
             Assert.Equal(25, media.PrimaryVideoStream.FrameRate);
             Assert.InRange(media.Duration.TotalSeconds, 3.4, 3.6);
         }
