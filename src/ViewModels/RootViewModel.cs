@@ -327,11 +327,12 @@ namespace VELSAZO.Editor.ViewModels
         /// </summary>
         private void Play()
         {
-            // Play toggles: a running timer is stopped, a stopped one is started. IsPlay mirrors
-            // the timer afterwards.
+            // Play toggles: a running timer is stopped with its sound, a stopped one is started.
+            // IsPlay mirrors the timer afterwards.
             if (_timer.IsEnabled)
             {
                 _timer.Stop();
+                AudioStop();
             }
             else
             {
@@ -498,7 +499,8 @@ namespace VELSAZO.Editor.ViewModels
                 }
             }
             // Entries that were active on the previous check but are no longer in range get
-            // hidden. Words are matched by Id, and a missing word is skipped.
+            // hidden, and a video's sound stopped. Words are matched by Id, and a missing word is
+            // skipped.
             foreach (var curitem in curEntries)
             {
                 if (!ks.Contains(curitem))
@@ -520,6 +522,7 @@ namespace VELSAZO.Editor.ViewModels
                             if (Videos.ContainsKey(curitem.Id))
                             {
                                 Videos[curitem.Id].Visibility = Visibility.Hidden;
+                                AudioPlayers[curitem.Id].Stop();
                             }
                         });
                     }
@@ -748,9 +751,9 @@ namespace VELSAZO.Editor.ViewModels
             IsDoing.Value = true;
             var posts = TimeSpan.FromSeconds(Postion);
             var cur = SelectEntry.Value as Entry;
-            // Cut offset inside the clip is the playhead minus the clip's start. With Start = 10 s
-            // and the playhead at 14 s, newStart is 4 s.
-            var newStart = posts - cur.Start;
+            // Cut offset inside the clip is its In plus the playhead minus the clip's start. With
+            // In = 2 s, Start = 10 s and the playhead at 14 s, newStart is 6 s.
+            var newStart = cur.In + (posts - cur.Start);
             var eid = "s" + GenerateID.Str();
             if (SelectEntry.Value.GetType().Name == typeof(VideoEntry).Name)
             {
@@ -1013,13 +1016,14 @@ namespace VELSAZO.Editor.ViewModels
             {
                 var video = nvoe.Videos[i];
                 // Each video is registered, then its media is opened and awaited before the next
-                // one. The players are added only after a successful open.
+                // one. The players are added only after a successful open. As on stop, only a
+                // piece that starts at 0 is shown.
                 Voe.AddEntryVideo(video, false);
                 var media = new MediaElement
                 {
                     Tag = video,
                     Name = video.Id,
-                    Visibility = VoeInit.Value ? Visibility.Hidden : Visibility.Visible,
+                    Visibility = video.Start == TimeSpan.Zero ? Visibility.Visible : Visibility.Hidden,
                     Position = video.In
                 };
                 MediaVideo.Children.Add(media);
@@ -1269,9 +1273,10 @@ namespace VELSAZO.Editor.ViewModels
             {
                 Voe.Editing = false;
                 // Switching projects replaces Voe with the shared empty project and drops all
-                // player references.
+                // players, from the preview grid too.
                 Voe = Voe.Empty;//切换情况
                 VoeInit.Value = false;
+                MediaVideo.Children.Clear();
                 Videos.Clear();
                 AudioPlayers.Clear();
             }
