@@ -1,17 +1,20 @@
 using System;
+using FFMpegCore;
 using NAudio.Wave;
 using NAudio.Wave.SampleProviders;
 
 namespace VELSAZO.Editor.Models
 {
     /// <summary>
-    /// The sound of one timeline piece, played from its clip between In and Out.
+    /// The sound of one timeline piece, played from its clip between In and Out. A clip without
+    /// sound plays nothing.
     /// </summary>
     public class AudioPlayer
     {
         private readonly string resource;
         private readonly TimeSpan inPoint;
         private readonly TimeSpan outPoint;
+        private readonly bool hasSound;
         private MediaFoundationReader reader;
         private WaveOut output;
 
@@ -20,6 +23,7 @@ namespace VELSAZO.Editor.Models
             this.resource = resource;
             this.inPoint = inPoint;
             this.outPoint = outPoint;
+            hasSound = FFProbe.Analyse(resource).PrimaryAudioStream != null;
         }
 
         /// <summary>
@@ -41,7 +45,7 @@ namespace VELSAZO.Editor.Models
             {
                 at = inPoint;
             }
-            if (at >= outPoint)
+            if (at >= outPoint || !hasSound)
             {
                 return;
             }
