@@ -58,9 +58,11 @@ namespace VELSAZO.Editor.Controls
                             var deltaHorizontal = Math.Min(e.HorizontalChange, this.designerItem.ActualWidth - this.designerItem.MinWidth);
                             // With no rotation cos is 1, so the start moves by exactly the delta.
                             double left = Canvas.GetLeft(this.designerItem) + deltaHorizontal * Math.Cos(this.angle) + this.transformOrigin.X * deltaHorizontal * (1 - Math.Cos(this.angle));
-                            // The start never goes below Min.
+                            // The start never goes below Min, and the width grows only by what
+                            // the start really moved.
                             if (left < designerItem.Min)
                             {
+                                deltaHorizontal += designerItem.Min - left;
                                 left = designerItem.Min;
                             }
                             Canvas.SetLeft(this.designerItem, left);
