@@ -152,15 +152,14 @@ namespace VELSAZO.Editor
                 // else branch can restore them.
                 oh1 = timeliner.Height;
                 ow1 = optc.Width;
-                // Lifts the 600 cap to the current window height so the preview can fill the
-                // screen.
-                optr.MaxHeight = Height;
+                // Lifts the 600 cap, and below the 700 one, so the preview can fill the screen.
+                optr.MaxHeight = double.PositiveInfinity;
                 border1.Height = new GridLength(0);
                 timeliner.Height = new GridLength(0);
                 optc.Width = new GridLength(0);
                 border2.Width = new GridLength(0);
                 mc.Margin = new Thickness(0);
-                playc.MaxWidth = Width;
+                playc.MaxWidth = double.PositiveInfinity;
             }
             else
             {
