@@ -316,6 +316,12 @@ namespace VELSAZO.Editor.ViewModels
                 // keeps up with the clock and the sound even when ticks come late.
                 Postion += playClock.Elapsed.TotalSeconds;
                 playClock.Restart();
+                // Playback stops at the end of the project.
+                if (Postion >= Voe.MaxTime.TotalSeconds)
+                {
+                    Postion = Voe.MaxTime.TotalSeconds;
+                    Play();
+                }
                 // Visibility and seek positions are recomputed on every tick from the new
                 // position.
                 CheckVidio(Postion);
@@ -382,7 +388,7 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     _timer.Stop();
                     AudioStop();
-
+                    IsPlay.Value = false;
                 }
                 Postion += 0.1;
                 // Stepping forward by 0.1 s is clamped to the project length.
@@ -405,6 +411,7 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     _timer.Stop();
                     AudioStop();
+                    IsPlay.Value = false;
                 }
                 // Stepping back by 0.1 s is clamped at zero.
                 Postion -= 0.1;
@@ -542,7 +549,7 @@ namespace VELSAZO.Editor.ViewModels
                 // The capture uses the grid's actual size truncated to whole pixels at 96 dpi.
                 RenderTargetBitmap renderBitmap = new RenderTargetBitmap((int)ui.ActualWidth, (int)ui.ActualHeight, 96.0, 96.0, PixelFormats.Pbgra32);
                 renderBitmap.Render(ui);
-                var renderEncoder = new JpegBitmapEncoder();
+                var renderEncoder = new PngBitmapEncoder();
                 renderEncoder.Frames.Add(BitmapFrame.Create(renderBitmap));
                 renderEncoder.Save(fs);
                 fs.Dispose();
@@ -575,8 +582,8 @@ namespace VELSAZO.Editor.ViewModels
             (int w, int h) = Util.ToSize(metadata.VideoData.FrameSize);
 
             // Thumbnail generation runs off the UI thread. The list update and clearing IsDoing go
-            // back through the dispatcher.
-            await Task.Factory.StartNew(async () =>
+            // back through the dispatcher; a failure is shown and clears IsDoing here.
+            var import = Task.Factory.StartNew(async () =>
             {
                 var file = new VFile()
                 {
@@ -612,7 +619,16 @@ namespace VELSAZO.Editor.ViewModels
                     VFiles.Add(file);
                     IsDoing.Value = false;
                 });
-            });
+            }).Unwrap();
+            try
+            {
+                await import;
+            }
+            catch (Exception e)
+            {
+                _toast.ShowError($"Media Failed: {e.GetType()}\r\n{e.Message}");
+                IsDoing.Value = false;
+            }
         }
         /// <summary>
         /// 删除导入视频素材
@@ -851,7 +867,9 @@ namespace VELSAZO.Editor.ViewModels
                     var v = SelectEntry.Value as VideoEntry;
                     var m = Videos[v.Id];
                     MediaVideo.Children.Remove(m);
+                    m.Close();
                     Videos.Remove(v.Id);
+                    AudioPlayers[v.Id].Stop();
                     AudioPlayers.Remove(v.Id);
                     Voe.RemoveEntry(v);
                     ActionStack.SaveState(EditAction.RemoveVidoe, new List<Entry>() { v.Clone() });
@@ -1103,8 +1121,10 @@ namespace VELSAZO.Editor.ViewModels
                 //删除视频
                 var m = Videos[acstate.Entries[0].Id];
                 MediaVideo.Children.Remove(m);
+                m.Close();
                 Videos.Remove(acstate.Entries[0].Id);
                 Voe.RemoveEntry(acstate.Entries[0]);
+                AudioPlayers[acstate.Entries[0].Id].Stop();
                 AudioPlayers.Remove(acstate.Entries[0].Id);
                 // The project stays initialised only while some media element remains in the
                 // preview grid.
@@ -1157,7 +1177,9 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     var m = Videos[acstate.Entries[1].Id];
                     MediaVideo.Children.Remove(m);
+                    m.Close();
                     Videos.Remove(acstate.Entries[1].Id);
+                    AudioPlayers[acstate.Entries[1].Id].Stop();
                     AudioPlayers.Remove(acstate.Entries[1].Id);
                 }
             }
@@ -1183,8 +1205,10 @@ namespace VELSAZO.Editor.ViewModels
                 //删除视频
                 var m = Videos[acstate.Entries[0].Id];
                 MediaVideo.Children.Remove(m);
+                m.Close();
                 Videos.Remove(acstate.Entries[0].Id);
                 Voe.RemoveEntry(acstate.Entries[0]);
+                AudioPlayers[acstate.Entries[0].Id].Stop();
                 AudioPlayers.Remove(acstate.Entries[0].Id);
             }
             else if (acstate.Cause == EditAction.RemoveVidoe)
@@ -1272,14 +1296,20 @@ namespace VELSAZO.Editor.ViewModels
             if (!Voe.IsEmpty)
             {
                 Voe.Editing = false;
-                // Switching projects replaces Voe with the shared empty project and drops all
-                // players, from the preview grid too.
+                // Switching projects replaces Voe with a new empty project.
                 Voe = Voe.Empty;//切换情况
                 VoeInit.Value = false;
-                MediaVideo.Children.Clear();
-                Videos.Clear();
-                AudioPlayers.Clear();
             }
+            // Every player is closed and dropped, from the preview grid too, also those of a
+            // project that was never saved.
+            foreach (var item in Videos)
+            {
+                item.Value.Close();
+                AudioPlayers[item.Key].Stop();
+            }
+            MediaVideo.Children.Clear();
+            Videos.Clear();
+            AudioPlayers.Clear();
         }
 
 
