@@ -107,7 +107,7 @@ namespace VELSAZO.Editor.ViewModels
 
         /// <summary>
         /// Runs off the UI thread, so every property change goes through the dispatcher. On a
-        /// failed request or a failed reply the spinner stays on.
+        /// failed request or a failed reply the spinner gives way to the refresh button.
         /// </summary>
         private void LoadImage()
         {
@@ -115,6 +115,7 @@ namespace VELSAZO.Editor.ViewModels
             var (success, responseString) = UrlHelp.Get($"{UrlHelp.BaseUrl}?class=WeChat&type=GetCode&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&web=0");
             if (!success)
             {
+                Application.Current.Dispatcher.Invoke(() => { Loading.Value = false; ShowRefresh.Value = true; });
                 return;
             }
             try
@@ -125,22 +126,26 @@ namespace VELSAZO.Editor.ViewModels
                     Application.Current.Dispatcher.Invoke(() => Url.Value = json.Value<string>("result"));
                     Check(json.Value<string>("guid"));
                     Application.Current.Dispatcher.Invoke(() => Loading.Value = false);
+                    return;
                 }
             }
             catch { }
+            Application.Current.Dispatcher.Invoke(() => { Loading.Value = false; ShowRefresh.Value = true; });
         }
 
 
         private void Check(string guid)
         {
+            // An earlier loop stops, so that only the newest code is polled and timed.
+            tokenSource?.Cancel();
             Application.Current.Dispatcher.Invoke(() => ShowRefresh.Value = false);
-            tokenSource = new CancellationTokenSource(60000);
+            var source = tokenSource = new CancellationTokenSource(60000);
             // The callback fires when the 60 second timeout cancels the source and also when a
             // successful scan cancels it, so it runs on the dispatcher to show the refresh button.
             tokenSource.Token.Register(() => Application.Current.Dispatcher.Invoke(() => ShowRefresh.Value = true), true);
             // Polls every 1.5 seconds until the scan is confirmed or the 60 second token source
             // cancels; the token passed to StartNew only stops a loop that has not started yet, so
-            // the while condition does the real stopping.
+            // the while condition, on this loop's own source, does the real stopping.
             Task.Factory.StartNew(async () =>
             {
                 do
@@ -190,18 +195,18 @@ namespace VELSAZO.Editor.ViewModels
                             Application.Current.Dispatcher.Invoke(() => Close(true));
                             // Login statistics are sent after closing; its result is not checked,
                             // so a failed report does not affect the login.
-                            await Task.Factory.StartNew(() => UrlHelp.Get($"{UrlHelp.BaseUrl}?class=System&type=LoginStatistics&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code}&user_id={UserConfig.Instance.Uid}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}"));
+                            await Task.Factory.StartNew(() => UrlHelp.Get($"{UrlHelp.BaseUrl}?class=System&type=LoginStatistics&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code.Value}&user_id={UserConfig.Instance.Uid}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}"));
                         }
                         // Cancelling here ends the loop and, through the registered callback, also
                         // shows the refresh button after a successful scan.
-                        tokenSource.Cancel();
+                        source.Cancel();
                         break;
                     }
                     catch
                     {
                         await Task.Delay(1500);
                     }
-                } while (!tokenSource.IsCancellationRequested);
+                } while (!source.IsCancellationRequested);
             }, tokenSource.Token);
         }
 
@@ -248,8 +253,9 @@ namespace VELSAZO.Editor.ViewModels
                     return true;
                 }
                 return false;
-            }).Unwrap();
-            // Once the code is sent, the countdown's end enables the button.
+            }).Unwrap().ContinueWith(t => t.Status == TaskStatus.RanToCompletion && t.Result);
+            // Once the code is sent, the countdown's end enables the button; a reply that is not
+            // JSON counts as not sent.
             if (!sent) CanGetCode.Value = true;
         }
 
@@ -278,7 +284,7 @@ namespace VELSAZO.Editor.ViewModels
             Code.ForceValidate();
             TelNum.ForceValidate();
             if (HasErrors.Value) return;
-            await Task.Factory.StartNew(async () =>
+            var login = Task.Factory.StartNew(async () =>
             {
                 // The stored uid is sent so a QR login that reached BindTel binds the phone to
                 // that account; on a plain phone login it is whatever UserConfig holds.
@@ -304,7 +310,7 @@ namespace VELSAZO.Editor.ViewModels
                     SaveLoginSesstion(uid, openkey);
                     UrlHelp.GetUserInfon(uid);
                     Application.Current.Dispatcher.Invoke(() => Close(true));
-                    await Task.Factory.StartNew(() => UrlHelp.Get($"{UrlHelp.BaseUrl}?class=System&type=LoginStatistics&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code}&user_id={UserConfig.Instance.Uid}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}"));
+                    await Task.Factory.StartNew(() => UrlHelp.Get($"{UrlHelp.BaseUrl}?class=System&type=LoginStatistics&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code.Value}&user_id={UserConfig.Instance.Uid}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}"));
                 }
                 else
                 {
@@ -314,7 +320,16 @@ namespace VELSAZO.Editor.ViewModels
                         Msg.Warning("请求失败，请重试。", "提示");
                     });
                 }
-            });
+            }).Unwrap();
+            // A reply that is not what the server sends gets the same warning as a failed one.
+            try
+            {
+                await login;
+            }
+            catch
+            {
+                Msg.Warning("请求失败，请重试。", "提示");
+            }
         }
 
         private void SaveLoginSesstion(int uid, string openkey)
