@@ -767,6 +767,13 @@ namespace VELSAZO.Editor.ViewModels
             IsDoing.Value = true;
             var posts = TimeSpan.FromSeconds(Postion);
             var cur = SelectEntry.Value as Entry;
+            // Nor does a cut where the playhead is not inside the selected entry, which would give
+            // an empty or a reversed piece.
+            if (posts <= cur.Start || posts >= cur.End)
+            {
+                IsDoing.Value = false;
+                return;
+            }
             // Cut offset inside the clip is its In plus the playhead minus the clip's start. With
             // In = 2 s, Start = 10 s and the playhead at 14 s, newStart is 6 s.
             var newStart = cur.In + (posts - cur.Start);
@@ -1025,7 +1032,8 @@ namespace VELSAZO.Editor.ViewModels
             {
                 Voe.Editing = false;
             }
-            var nvoe = Voes.FirstOrDefault(o => o.Id == id);
+            // The project is read as last saved; the list's copy can be older.
+            var nvoe = Voe.LoadVoe().FirstOrDefault(o => o.Id == id);
             Voe.Id = nvoe.Id;
             Voe.Name = nvoe.Name;
             Voe.Editing = true;
