@@ -97,10 +97,20 @@ namespace VELSAZO.Editor
             if (thumb is RThumb && thumb.HorizontalAlignment == HorizontalAlignment.Left)
             {
                 entry.In += start - entry.Start;
+                // The edges stop at the clip's beginning and end.
+                if (entry.In < TimeSpan.Zero)
+                {
+                    start -= entry.In;
+                    entry.In = TimeSpan.Zero;
+                }
             }
             else if (thumb is RThumb)
             {
                 entry.Out = entry.In + TimeSpan.FromSeconds(item.Width / Config.Instance.Swidth);
+                if (entry is VideoEntry video && entry.Out > video.PositionStep)
+                {
+                    entry.Out = video.PositionStep;
+                }
             }
             entry.Start = start;
             item.ClearValue(Canvas.LeftProperty);
