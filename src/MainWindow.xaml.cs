@@ -162,7 +162,8 @@ namespace VELSAZO.Editor
                 // else branch can restore them.
                 oh1 = timeliner.Height;
                 ow1 = optc.Width;
-                // Lifts the 600 cap, and below the 700 one, so the preview can fill the screen.
+                // Lifts the 600 height cap (and the 700 width cap below) so the preview can fill
+                // the screen.
                 optr.MaxHeight = double.PositiveInfinity;
                 border1.Height = new GridLength(0);
                 timeliner.Height = new GridLength(0);
