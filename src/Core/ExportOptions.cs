@@ -1,6 +1,6 @@
 namespace VELSAZO.Editor.Core
 {
-    public enum VidieQuality
+    public enum VideoQuality
     {
         High,
         Fast

@@ -194,7 +194,7 @@ namespace VELSAZO.Editor.Models
         /// The clips in Start order, each from In to Out, back to back, at the given size, frame rate
         /// and bitrate, with each word drawn from its Start to its End.
         /// </summary>
-        public async Task ExportVidoeAsync(string file, string type, string size, int bitrate, int fps)
+        public async Task ExportVideoAsync(string file, string type, string size, int bitrate, int fps)
         {
             (int w, int h) = Util.ToSize(size);
             // pad and the yuv420p encoders need even sides, so 720x405 gives 720x404

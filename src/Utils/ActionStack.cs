@@ -11,8 +11,8 @@ namespace VELSAZO.Editor.Utils
     {
         public enum EditAction
         {
-            AddVidoe,
-            RemoveVidoe,
+            AddVideo,
+            RemoveVideo,
             AddWord,
             RemoveWord,
             CutApart,
@@ -78,8 +78,8 @@ namespace VELSAZO.Editor.Utils
         {
             switch (cause)
             {
-                case EditAction.AddVidoe: return EditAction.RemoveVidoe;
-                case EditAction.RemoveVidoe: return EditAction.AddVidoe;
+                case EditAction.AddVideo: return EditAction.RemoveVideo;
+                case EditAction.RemoveVideo: return EditAction.AddVideo;
                 case EditAction.AddWord: return EditAction.RemoveWord;
                 case EditAction.RemoveWord: return EditAction.AddWord;
                 case EditAction.CutApart: return EditAction.RemoveCutApart;

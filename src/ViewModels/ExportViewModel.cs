@@ -31,20 +31,20 @@ namespace VELSAZO.Editor.ViewModels
         }
 
         public List<string> ViewExportTypes { get; }
-        public List<string> ViewVidoeSize { get; }
-        public List<int> ViewVidoeSpeed { get; }
-        public List<int> ViewVidoeFps { get; }
+        public List<string> ViewVideoSize { get; }
+        public List<int> ViewVideoSpeed { get; }
+        public List<int> ViewVideoFps { get; }
         public ReactiveCollection<int> ViewAudioSpeed { get; }
         public List<int> ViewAudioCy { get; }
-        public ReactiveProperty<bool> IsVidoe { get; }
+        public ReactiveProperty<bool> IsVideo { get; }
         public ReactiveProperty<bool> ShowAudioSpeed { get; }
         public ReactiveProperty<string> ExportType { get; }
         public ReactiveProperty<string> SaveName { get; }
         public ReactiveProperty<string> SavePath { get; }
-        public ReactiveProperty<string> VidoeSize { get; }
-        public ReactiveProperty<int> VidoeSpeed { get; }
-        public ReactiveProperty<int> VidoeFps { get; }
-        public ReactiveProperty<VidieQuality> Quality { get; }
+        public ReactiveProperty<string> VideoSize { get; }
+        public ReactiveProperty<int> VideoSpeed { get; }
+        public ReactiveProperty<int> VideoFps { get; }
+        public ReactiveProperty<VideoQuality> Quality { get; }
         public ReactiveProperty<int> AudioSpeed { get; }
         public ReactiveProperty<int> AudioCy { get; }
         public ReactiveProperty<int> Channel { get; }
@@ -60,7 +60,7 @@ namespace VELSAZO.Editor.ViewModels
                 "MOV",
                 "仅导出音频"
             };
-            ViewVidoeSize = new List<string>
+            ViewVideoSize = new List<string>
             {
                 "640x360",
                 "720x405",
@@ -70,13 +70,13 @@ namespace VELSAZO.Editor.ViewModels
                 "1920x1080"
             };
 
-            ViewVidoeSpeed = new List<int>
+            ViewVideoSpeed = new List<int>
             {
                 1000,
                 1500, 2000, 3000, 4000, 5000, 6000, 7000, 8000, 10000, 16000, 40000, 80000
             };
 
-            ViewVidoeFps = new List<int> {10, 15, 20, 25, 30, 50, 60};
+            ViewVideoFps = new List<int> {10, 15, 20, 25, 30, 50, 60};
             ViewAudioSpeed = new ReactiveCollection<int>
             {
                 48, 96, 128, 192, 256, 320
@@ -84,7 +84,7 @@ namespace VELSAZO.Editor.ViewModels
 
             ViewAudioCy = new List<int> {8000, 12000, 16000, 22050, 32000, 44100,48000};
 
-            IsVidoe = new ReactiveProperty<bool>(true);
+            IsVideo = new ReactiveProperty<bool>(true);
             ShowAudioSpeed = new ReactiveProperty<bool>(true);
             ExportType = new ReactiveProperty<string>("MP4");
             // With IgnoreInitialValidationError the empty name shows no "必填" error until a value
@@ -94,10 +94,10 @@ namespace VELSAZO.Editor.ViewModels
             // Assigned after construction so the remembered folder fills the box and runs
             // validation, without the initial-error suppression hiding an empty remembered path.
             SavePath.Value = Config.Instance.SavePath;
-            VidoeSize = new ReactiveProperty<string>("1920x1080");
-            VidoeSpeed = new ReactiveProperty<int>(8000);
-            VidoeFps = new ReactiveProperty<int>(30);
-            Quality = new ReactiveProperty<VidieQuality>(VidieQuality.Fast);
+            VideoSize = new ReactiveProperty<string>("1920x1080");
+            VideoSpeed = new ReactiveProperty<int>(8000);
+            VideoFps = new ReactiveProperty<int>(30);
+            Quality = new ReactiveProperty<VideoQuality>(VideoQuality.Fast);
             AudioSpeed = new ReactiveProperty<int>(192);
             AudioCy = new ReactiveProperty<int>(48000);
             Channel = new ReactiveProperty<int>(1);
@@ -118,7 +118,7 @@ namespace VELSAZO.Editor.ViewModels
                 // Any type other than the last entry of ViewExportTypes counts as video; the match
                 // is on the exact display string, so renaming that entry in the list without
                 // changing it here would make audio-only export impossible to select.
-                IsVidoe.Value = s != "仅导出音频";
+                IsVideo.Value = s != "仅导出音频";
             });
 
             AuType.Subscribe(s =>
@@ -154,22 +154,22 @@ namespace VELSAZO.Editor.ViewModels
             });
 
             // Picking a quality overwrites any bitrate the user chose by hand, and it runs once at
-            // construction, so the initial Fast sets VidoeSpeed to 8000 again. Any quality other
+            // construction, so the initial Fast sets VideoSpeed to 8000 again. Any quality other
             // than High or Fast maps to 10000.
             Quality.Subscribe(s =>
             {
-                if (s==VidieQuality.High)
+                if (s==VideoQuality.High)
                 {
-                    VidoeSpeed.Value = 6000;  
+                    VideoSpeed.Value = 6000;  
                 }
-                else if (s== VidieQuality.Fast)
+                else if (s== VideoQuality.Fast)
                 {
-                    VidoeSpeed.Value = 8000;  
+                    VideoSpeed.Value = 8000;  
                 }
                 else
                 {
                     
-                    VidoeSpeed.Value = 10000;  
+                    VideoSpeed.Value = 10000;  
                 }
             });
         }

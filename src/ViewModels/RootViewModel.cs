@@ -76,7 +76,7 @@ namespace VELSAZO.Editor.ViewModels
 
         public ReactiveProperty<bool> IsPlay { get; } = new ReactiveProperty<bool>(false);
         public ReactiveProperty<bool> IsDoing { get; } = new ReactiveProperty<bool>(false);
-        private double postion = 0;
+        private double position = 0;
         private int tabSelectedIndex = 0;
         private int wordSelectedIndex = -1;
 
@@ -84,12 +84,12 @@ namespace VELSAZO.Editor.ViewModels
         public ReactivePropertySlim<WordEntry> Word { get; set; } = new ReactivePropertySlim<WordEntry>(WordEntry.Null);
         public ReactivePropertySlim<bool> OpenUserInfo { get; } = new ReactivePropertySlim<bool>(false);
         public ReactiveProperty<LoginInfo> Login { get; } = new ReactiveProperty<LoginInfo>(new LoginInfo());
-        public double Postion
+        public double Position
         {
-            get => postion;
+            get => position;
             set
             {
-                SetProperty(ref postion, value);
+                SetProperty(ref position, value);
             }
         }
 
@@ -156,15 +156,15 @@ namespace VELSAZO.Editor.ViewModels
         /// <summary>
         /// 导入视频素材
         /// </summary>
-        public AsyncReactiveCommand ImportVodieCommand { get; } = new AsyncReactiveCommand();
+        public AsyncReactiveCommand ImportVideoCommand { get; } = new AsyncReactiveCommand();
         /// <summary>
         /// 删除导入视频素材
         /// </summary>
-        public ReactiveCommand DeletImportVodieCommand { get; } = new ReactiveCommand();
+        public ReactiveCommand DeleteImportVideoCommand { get; } = new ReactiveCommand();
         /// <summary>
         /// 添加视频素材命令
         /// </summary>
-        public AsyncReactiveCommand<int> AddToVodieCommand { get; } = new AsyncReactiveCommand<int>();
+        public AsyncReactiveCommand<int> AddToVideoCommand { get; } = new AsyncReactiveCommand<int>();
         /// <summary>
         /// 保存
         /// </summary>
@@ -231,9 +231,9 @@ namespace VELSAZO.Editor.ViewModels
              });
             ScreenshotsCommand = VoeInit.ToReactiveCommand<Grid>().WithSubscribe(g => Screenshots(g));
             OpenDirCommand.Subscribe(s => OpenDir(s));
-            ImportVodieCommand.Subscribe(async () => await ImportVodie());
-            DeletImportVodieCommand.Subscribe(id => DeletImportVodie((int)id));
-            AddToVodieCommand.Subscribe(async (id) => await AddToVodie(id));
+            ImportVideoCommand.Subscribe(async () => await ImportVideo());
+            DeleteImportVideoCommand.Subscribe(id => DeleteImportVideo((int)id));
+            AddToVideoCommand.Subscribe(async (id) => await AddToVideo(id));
             WordAddCommand = VoeInit.ToReactiveCommand().WithSubscribe(() => WordAdd());
             WordSaveCommand.Subscribe(() => WordSave());
             WordResetCommand = VoeInit.ToReactiveCommand().WithSubscribe(() => WordReset());
@@ -268,7 +268,7 @@ namespace VELSAZO.Editor.ViewModels
                     {
                         if (SelectEntry.Value is VideoEntry v)
                         {
-                            Postion = v.Start.TotalSeconds;
+                            Position = v.Start.TotalSeconds;
                         }
                     }
                 }
@@ -314,17 +314,17 @@ namespace VELSAZO.Editor.ViewModels
             {
                 // Each tick adds the time that really passed since the last one, so the position
                 // keeps up with the clock and the sound even when ticks come late.
-                Postion += playClock.Elapsed.TotalSeconds;
+                Position += playClock.Elapsed.TotalSeconds;
                 playClock.Restart();
                 // Playback stops at the end of the project.
-                if (Postion >= Voe.MaxTime.TotalSeconds)
+                if (Position >= Voe.MaxTime.TotalSeconds)
                 {
-                    Postion = Voe.MaxTime.TotalSeconds;
+                    Position = Voe.MaxTime.TotalSeconds;
                     Play();
                 }
                 // Visibility and seek positions are recomputed on every tick from the new
                 // position.
-                CheckVidio(Postion);
+                CheckVideo(Position);
             }
         }
         #region 前进，后退，播放，停止
@@ -375,7 +375,7 @@ namespace VELSAZO.Editor.ViewModels
                 m.Position = (m.Tag as Entry).In;
             }
             AudioStop();
-            Postion = 0;
+            Position = 0;
         }
         /// <summary>
         /// 前进1帧
@@ -390,13 +390,13 @@ namespace VELSAZO.Editor.ViewModels
                     AudioStop();
                     IsPlay.Value = false;
                 }
-                Postion += 0.1;
+                Position += 0.1;
                 // Stepping forward by 0.1 s is clamped to the project length.
-                if (Postion > Voe.MaxTime.TotalSeconds)
+                if (Position > Voe.MaxTime.TotalSeconds)
                 {
-                    Postion = Voe.MaxTime.TotalSeconds;
+                    Position = Voe.MaxTime.TotalSeconds;
                 }
-                CheckVidio(Postion);
+                CheckVideo(Position);
             }
         }
 
@@ -414,12 +414,12 @@ namespace VELSAZO.Editor.ViewModels
                     IsPlay.Value = false;
                 }
                 // Stepping back by 0.1 s is clamped at zero.
-                Postion -= 0.1;
-                if (Postion < 0)
+                Position -= 0.1;
+                if (Position < 0)
                 {
-                    Postion = 0;
+                    Position = 0;
                 }
-                CheckVidio(Postion);
+                CheckVideo(Position);
             }
         }
         private void TlPreviewMouseUp()
@@ -454,8 +454,8 @@ namespace VELSAZO.Editor.ViewModels
             // While playing, the timer owns the position, and slider changes are ignored.
             if (!IsPlay.Value)
             {
-                Postion = e.NewValue;
-                CheckVidio(Postion);
+                Position = e.NewValue;
+                CheckVideo(Position);
             }
 
         }
@@ -468,7 +468,7 @@ namespace VELSAZO.Editor.ViewModels
         /// 检查轨道视频是否显示
         /// </summary>
         /// <param name="pos"></param>
-        private void CheckVidio(double pos)
+        private void CheckVideo(double pos)
         {
             TimeSpan ts;
             lock (syncLock) { ts = TimeSpan.FromSeconds(pos); }
@@ -562,7 +562,7 @@ namespace VELSAZO.Editor.ViewModels
         /// <summary>
         /// 导入视频
         /// </summary>
-        public async Task ImportVodie()
+        public async Task ImportVideo()
         {
             var openfile = new OpenFileDialog()
             {
@@ -634,7 +634,7 @@ namespace VELSAZO.Editor.ViewModels
         /// 删除导入视频素材
         /// </summary>
         /// <param name="id"></param>
-        public void DeletImportVodie(int id)
+        public void DeleteImportVideo(int id)
         {
             if (!Utils.Msg.Confirm("确定要删除吗?")) return;
             var f = VFiles.FirstOrDefault(o => o.Id == id);
@@ -656,7 +656,7 @@ namespace VELSAZO.Editor.ViewModels
         #endregion
 
         #region 添加选中的视频素材
-        private async Task AddToVodie(int id)
+        private async Task AddToVideo(int id)
         {
             var vFile = VFiles.FirstOrDefault(o => o.Id == id);
             if (!File.Exists(vFile.Resource))
@@ -686,7 +686,7 @@ namespace VELSAZO.Editor.ViewModels
                 Thumb = vFile.Thumbnail,
                 AspectRatio = vFile.AspectRatio,
                 PositionStep = vFile.Duration,
-                Start=TimeSpan.FromSeconds(Postion)
+                Start=TimeSpan.FromSeconds(Position)
             };
 
             try
@@ -721,7 +721,7 @@ namespace VELSAZO.Editor.ViewModels
                     TimeLine100Comand.Execute(Application.Current.MainWindow.ActualWidth);
                     VoeInit.Value = true;
                 }
-                ActionStack.SaveState(EditAction.AddVidoe, new List<Entry>() { entry.Clone() });
+                ActionStack.SaveState(EditAction.AddVideo, new List<Entry>() { entry.Clone() });
                 CanUndo.Value = ActionStack.CanUndo();
             }
             catch (Exception e)
@@ -731,7 +731,7 @@ namespace VELSAZO.Editor.ViewModels
             IsDoing.Value = false;
         }
 
-        private async Task<MediaElement> VodieOpen(Entry entry, string uri, Visibility visbiliy = Visibility.Hidden)
+        private async Task<MediaElement> VideoOpen(Entry entry, string uri, Visibility visbiliy = Visibility.Hidden)
         {
             try
             {
@@ -760,12 +760,12 @@ namespace VELSAZO.Editor.ViewModels
         {
             // A cut at position zero would create an empty first piece, so the command does
             // nothing there.
-            if (Postion == 0)
+            if (Position == 0)
             {
                 return;
             }
             IsDoing.Value = true;
-            var posts = TimeSpan.FromSeconds(Postion);
+            var posts = TimeSpan.FromSeconds(Position);
             var cur = SelectEntry.Value as Entry;
             // Nor does a cut where the playhead is not inside the selected entry, which would give
             // an empty or a reversed piece.
@@ -851,7 +851,7 @@ namespace VELSAZO.Editor.ViewModels
             // Deleting the only entry resets the playhead first.
             if (Voe.Entries.Count == 1)
             {
-                Postion = 0;
+                Position = 0;
             }
             var cur = SelectEntry.Value as Entry;
             // Entries on a locked track cannot be deleted. The method returns before any state
@@ -879,7 +879,7 @@ namespace VELSAZO.Editor.ViewModels
                     AudioPlayers[v.Id].Stop();
                     AudioPlayers.Remove(v.Id);
                     Voe.RemoveEntry(v);
-                    ActionStack.SaveState(EditAction.RemoveVidoe, new List<Entry>() { v.Clone() });
+                    ActionStack.SaveState(EditAction.RemoveVideo, new List<Entry>() { v.Clone() });
                 }
                 // The entry is removed from the active set so the next check does not try to hide
                 // a deleted video.
@@ -888,9 +888,9 @@ namespace VELSAZO.Editor.ViewModels
                     curEntries.Remove(cur);
                 }
                 // The playhead is clamped when the deletion shortens the project.
-                if (Voe.MaxTime.TotalSeconds < Postion)
+                if (Voe.MaxTime.TotalSeconds < Position)
                 {
-                    Postion = Voe.MaxTime.TotalSeconds;
+                    Position = Voe.MaxTime.TotalSeconds;
                 }
             }
             // The project counts as initialised only while it still has entries.
@@ -942,7 +942,7 @@ namespace VELSAZO.Editor.ViewModels
             // as a separate word.
             if (w.IsNull)
             {
-                w.Start = TimeSpan.FromSeconds(Postion);
+                w.Start = TimeSpan.FromSeconds(Position);
                 w.In = TimeSpan.Zero;
                 w.Out = TimeSpan.FromSeconds(5);
                 w.Title = "T";
@@ -1026,7 +1026,7 @@ namespace VELSAZO.Editor.ViewModels
         {
             // The current project is cleared before loading, so the old media players are dropped
             // from the dictionaries.
-            Postion = 0;
+            Position = 0;
             Clear();
             if (!Voe.IsEmpty)
             {
@@ -1104,11 +1104,11 @@ namespace VELSAZO.Editor.ViewModels
                 var cVoe = Voe;
                 Clear();//清理资源
                 var exVm = (exportWindow.DataContext as ExportViewModel);
-                if (exVm.IsVidoe.Value)
+                if (exVm.IsVideo.Value)
                 {
                     var t = exVm.ExportType.Value.ToLower();
                     var file = Path.Combine(exVm.SavePath.Value, exVm.SaveName.Value + "." + t);
-                    await cVoe.ExportVidoeAsync(file, exVm.ExportType.Value, exVm.VidoeSize.Value, exVm.VidoeSpeed.Value, exVm.VidoeFps.Value);
+                    await cVoe.ExportVideoAsync(file, exVm.ExportType.Value, exVm.VideoSize.Value, exVm.VideoSpeed.Value, exVm.VideoFps.Value);
                 }
                 else
                 {
@@ -1124,7 +1124,7 @@ namespace VELSAZO.Editor.ViewModels
         {
             IsDoing.Value = true;
             var acstate = ActionStack.Undo(true);
-            if (acstate.Cause == EditAction.AddVidoe)
+            if (acstate.Cause == EditAction.AddVideo)
             {
                 //删除视频
                 var m = Videos[acstate.Entries[0].Id];
@@ -1138,7 +1138,7 @@ namespace VELSAZO.Editor.ViewModels
                 // preview grid.
                 VoeInit.Value = MediaVideo.Children.Count > 0;
             }
-            else if (acstate.Cause == EditAction.RemoveVidoe)
+            else if (acstate.Cause == EditAction.RemoveVideo)
             {
                 //还原视频
                 var video = ((VideoEntry)acstate.Entries[0]).Clone();
@@ -1208,7 +1208,7 @@ namespace VELSAZO.Editor.ViewModels
         {
             IsDoing.Value = true;
             var acstate = ActionStack.Redo();
-            if (acstate.Cause == EditAction.AddVidoe)
+            if (acstate.Cause == EditAction.AddVideo)
             {
                 //删除视频
                 var m = Videos[acstate.Entries[0].Id];
@@ -1219,7 +1219,7 @@ namespace VELSAZO.Editor.ViewModels
                 AudioPlayers[acstate.Entries[0].Id].Stop();
                 AudioPlayers.Remove(acstate.Entries[0].Id);
             }
-            else if (acstate.Cause == EditAction.RemoveVidoe)
+            else if (acstate.Cause == EditAction.RemoveVideo)
             {
                 //还原视频
                 var video = ((VideoEntry)acstate.Entries[0]).Clone();
@@ -1298,9 +1298,9 @@ namespace VELSAZO.Editor.ViewModels
         #endregion
         private void Clear()
         {
-            Postion = 0;
+            Position = 0;
             // Raised explicitly so bindings refresh even when the position was already zero.
-            RaisePropertyChanged(nameof(Postion));
+            RaisePropertyChanged(nameof(Position));
             if (!Voe.IsEmpty)
             {
                 Voe.Editing = false;

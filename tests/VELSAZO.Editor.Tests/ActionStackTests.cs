@@ -15,8 +15,8 @@ namespace VELSAZO.Editor.Tests
         }
 
         [Theory]
-        [InlineData(EditAction.AddVidoe, EditAction.RemoveVidoe)]
-        [InlineData(EditAction.RemoveVidoe, EditAction.AddVidoe)]
+        [InlineData(EditAction.AddVideo, EditAction.RemoveVideo)]
+        [InlineData(EditAction.RemoveVideo, EditAction.AddVideo)]
         [InlineData(EditAction.AddWord, EditAction.RemoveWord)]
         [InlineData(EditAction.RemoveWord, EditAction.AddWord)]
         [InlineData(EditAction.CutApart, EditAction.RemoveCutApart)]

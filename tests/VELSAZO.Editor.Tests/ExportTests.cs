@@ -47,7 +47,7 @@ namespace VELSAZO.Editor.Tests
         public async Task VideoHasTheChosenSizeAndThePiecesLength()
         {
             var file = Path.Combine(folder, "out.mov");
-            await voe.ExportVidoeAsync(file, "MOV", "720x405", 1000, 25);
+            await voe.ExportVideoAsync(file, "MOV", "720x405", 1000, 25);
             var media = await FFProbe.AnalyseAsync(file);
             Assert.Equal(720, media.PrimaryVideoStream.Width);
             Assert.Equal(404, media.PrimaryVideoStream.Height);

@@ -17,10 +17,10 @@ namespace VELSAZO.Editor.Tests
         public void QualitySetsTheVideoBitrate()
         {
             var vm = new ExportViewModel();
-            vm.Quality.Value = VidieQuality.High;
-            Assert.Equal(6000, vm.VidoeSpeed.Value);
-            vm.Quality.Value = VidieQuality.Fast;
-            Assert.Equal(8000, vm.VidoeSpeed.Value);
+            vm.Quality.Value = VideoQuality.High;
+            Assert.Equal(6000, vm.VideoSpeed.Value);
+            vm.Quality.Value = VideoQuality.Fast;
+            Assert.Equal(8000, vm.VideoSpeed.Value);
         }
 
         [Fact]
@@ -42,9 +42,9 @@ namespace VELSAZO.Editor.Tests
         {
             var vm = new ExportViewModel();
             vm.ExportType.Value = "仅导出音频";
-            Assert.False(vm.IsVidoe.Value);
+            Assert.False(vm.IsVideo.Value);
             vm.ExportType.Value = "FLV";
-            Assert.True(vm.IsVidoe.Value);
+            Assert.True(vm.IsVideo.Value);
         }
 
         [Fact]
