@@ -56,7 +56,7 @@ namespace VELSAZO.Editor
 
         private void MetroWindow_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            if (e.WidthChanged) vm.TimeLine100Comand.Execute(e.NewSize.Width);
+            if (e.WidthChanged) vm.TimeLine100Command.Execute(e.NewSize.Width);
         }
 
         private void Mpos_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)

@@ -32,9 +32,9 @@ namespace VELSAZO.Editor.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // The template must contain PATH_Thumb as an MThumb, because it is subscribed without
+            // The template must contain PART_Thumb as an MThumb, because it is subscribed without
             // a null check.
-            this.thumb = this.GetTemplateChild("PATH_Thumb") as MThumb;
+            this.thumb = this.GetTemplateChild("PART_Thumb") as MThumb;
             this.thumb.PreviewMouseLeftButtonDown += Thumb_PreviewMouseLeftButtonDown;
         }
 
@@ -45,7 +45,7 @@ namespace VELSAZO.Editor.Controls
         private void Thumb_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.IsSelected = true;
-            MessageBroker.Default.Publish("GoToStratTime");
+            MessageBroker.Default.Publish("GoToStartTime");
         }
 
         private void MoveThumb_DragDelta(object sender, DragDeltaEventArgs e)

@@ -41,9 +41,9 @@ namespace VELSAZO.Editor.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            // The template must provide a WMThumb named PATH_Thumb; otherwise thumb is null and
+            // The template must provide a WMThumb named PART_Thumb; otherwise thumb is null and
             // the next line throws.
-            thumb = GetTemplateChild("PATH_Thumb") as WMThumb;
+            thumb = GetTemplateChild("PART_Thumb") as WMThumb;
             // Preview handler, since Thumb marks the bubbling press handled, which would keep the
             // item from being selected.
             thumb.PreviewMouseLeftButtonDown += Thumb_PreviewMouseLeftButtonDown;

@@ -80,7 +80,7 @@ namespace VELSAZO.Editor.Models
             get
             {
                 var voe = new Voe();
-                voe.IniTimeLine();
+                voe.InitTimeLine();
                 return voe;
             }
         }
@@ -88,7 +88,7 @@ namespace VELSAZO.Editor.Models
         /// <summary>
         /// Empties the timeline and gives it a video track (0) and a word track (1).
         /// </summary>
-        public void IniTimeLine()
+        public void InitTimeLine()
         {
             foreach (var entry in Entries)
             {

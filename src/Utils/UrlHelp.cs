@@ -50,15 +50,15 @@ namespace VELSAZO.Editor.Utils
             }
         }
 
-        public static bool GetUserInfon()
+        public static bool GetUserInfo()
         {
-            return UserConfig.Instance.Uid is int uid && GetUserInfon(uid);
+            return UserConfig.Instance.Uid is int uid && GetUserInfo(uid);
         }
 
         /// <summary>
         /// Stores the user's nickname, photo and membership days in UserConfig.
         /// </summary>
-        public static bool GetUserInfon(int uid)
+        public static bool GetUserInfo(int uid)
         {
             var (success, result) = Get($"{BaseUrl}?class=User&type=GetUserInfo&token=YOUR_API_TOKEN&soft_type={SoftType}&user_id={uid}&open_key={UserConfig.Instance.OpenKey}");
             if (!success)

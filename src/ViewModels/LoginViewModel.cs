@@ -167,16 +167,16 @@ namespace VELSAZO.Editor.ViewModels
                         }
                         // Any missing field or non-JSON reply throws, and the catch below treats
                         // it like a pending scan and retries after the delay.
-                        JToken reslut = json.Value<JToken>("result");
-                        if (reslut.Value<string>("status") != "success")
+                        JToken result = json.Value<JToken>("result");
+                        if (result.Value<string>("status") != "success")
                         {
                             await Task.Delay(1500);
                             continue;
                         }
-                        var uid = reslut.Value<int>("user_id");
-                        var openKey = reslut.Value<string>("open_key");
+                        var uid = result.Value<int>("user_id");
+                        var openKey = result.Value<string>("open_key");
                         //判断是否绑定手机号
-                        if (string.IsNullOrWhiteSpace(reslut.Value<string>("phone")))
+                        if (string.IsNullOrWhiteSpace(result.Value<string>("phone")))
                         {
                             // Remembers the current step so Back can return to it from the
                             // bind-phone step; the uid and open key are kept in memory but not
@@ -190,8 +190,8 @@ namespace VELSAZO.Editor.ViewModels
                         {
                             // The session is saved before the window closes so the caller sees the
                             // new uid and open key as soon as the dialog returns.
-                            SaveLoginSesstion(uid, openKey);
-                            UrlHelp.GetUserInfon(uid);
+                            SaveLoginSession(uid, openKey);
+                            UrlHelp.GetUserInfo(uid);
                             Application.Current.Dispatcher.Invoke(() => Close(true));
                             // Login statistics are sent after closing; its result is not checked,
                             // so a failed report does not affect the login.
@@ -288,27 +288,27 @@ namespace VELSAZO.Editor.ViewModels
             {
                 // The stored uid is sent so a QR login that reached BindTel binds the phone to
                 // that account; on a plain phone login it is whatever UserConfig holds.
-                var (success, result) = UrlHelp.Get($"{UrlHelp.BaseUrl}?class=Sms&type=checkCode&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code.Value}&user_id={UserConfig.Instance.Uid}&phone={TelNum.Value}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}");
+                var (success, response) = UrlHelp.Get($"{UrlHelp.BaseUrl}?class=Sms&type=checkCode&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code.Value}&user_id={UserConfig.Instance.Uid}&phone={TelNum.Value}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}");
                 if (!success) return;
-                JToken json = JsonConvert.DeserializeObject(result) as JToken;
+                JToken json = JsonConvert.DeserializeObject(response) as JToken;
                 if (json.HasValues && json.Value<bool>("success"))
                 {
-                    JToken reslut = json.Value<JToken>("result");
+                    JToken result = json.Value<JToken>("result");
                     // The server can return success with a false status for a wrong code; the code
                     // field is cleared so the user types a new one.
-                    if (!reslut.Value<bool>("status"))
+                    if (!result.Value<bool>("status"))
                     {
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             Code.Value = "";
-                            Msg.Warning(reslut.Value<string>("error_msg"), "提示");
+                            Msg.Warning(result.Value<string>("error_msg"), "提示");
                         });
                         return;
                     }
-                    var uid = reslut.Value<int>("user_id");
-                    var openkey = reslut.Value<string>("open_key");
-                    SaveLoginSesstion(uid, openkey);
-                    UrlHelp.GetUserInfon(uid);
+                    var uid = result.Value<int>("user_id");
+                    var openkey = result.Value<string>("open_key");
+                    SaveLoginSession(uid, openkey);
+                    UrlHelp.GetUserInfo(uid);
                     Application.Current.Dispatcher.Invoke(() => Close(true));
                     await Task.Factory.StartNew(() => UrlHelp.Get($"{UrlHelp.BaseUrl}?class=System&type=LoginStatistics&token=YOUR_API_TOKEN&soft_type={UrlHelp.SoftType}&code={Code.Value}&user_id={UserConfig.Instance.Uid}&packagename={UrlHelp.Packagename}&version={Config.Instance.Version}&mac_id={UrlHelp.MacId}"));
                 }
@@ -332,7 +332,7 @@ namespace VELSAZO.Editor.ViewModels
             }
         }
 
-        private void SaveLoginSesstion(int uid, string openkey)
+        private void SaveLoginSession(int uid, string openkey)
         {
             UserConfig.Instance.Uid = uid;
             UserConfig.Instance.OpenKey = openkey;

@@ -251,7 +251,7 @@ namespace VELSAZO.Editor.ViewModels
             LoginCommand.Subscribe(async () => await OpenLogin());
             VipCommand.Subscribe(async () => await OpenVip());
             LogoutCommand.Subscribe(async () => await LogoutAsync());
-            TimeLine100Comand = new ReactiveCommand<double>().WithSubscribe(w => TimeLine100(w));
+            TimeLine100Command = new ReactiveCommand<double>().WithSubscribe(w => TimeLine100(w));
 
             // Enabled only while not playing and an entry is selected.
             var WordCommandEnabled = IsPlay.CombineLatest(SelectEntry, (play, entry) => !play && entry != null);
@@ -259,10 +259,10 @@ namespace VELSAZO.Editor.ViewModels
             CutApartCommand = WordCommandEnabled.ToAsyncReactiveCommand().WithSubscribe(()=> CutApartAsync());
             EntityRemoveCommand = WordCommandEnabled.ToReactiveCommand().WithSubscribe(() => EntityRemove());
 
-            IntiTimer();
+            InitTimer();
             MessageBroker.Default.Subscribe<string>(s =>
             {
-                if (s == "GoToStratTime")
+                if (s == "GoToStartTime")
                 {
                     if (SelectEntry != null)
                     {
@@ -291,7 +291,7 @@ namespace VELSAZO.Editor.ViewModels
             }
             // A one-second delay before the user-info request.
             await Task.Delay(1000);
-            if (UrlHelp.GetUserInfon())
+            if (UrlHelp.GetUserInfo())
             {
                 // Missing profile values fall back to a default photo, the login label and zero
                 // days.
@@ -301,7 +301,7 @@ namespace VELSAZO.Editor.ViewModels
                 Login.Value.IsLogin = true;
             }
         }
-        private void IntiTimer()
+        private void InitTimer()
         {
             _timer = new DispatcherTimer();
             _timer.Interval = TimeSpan.FromMilliseconds(15);
@@ -475,11 +475,11 @@ namespace VELSAZO.Editor.ViewModels
             // An entry counts as active when Start <= ts <= End, inclusive at both ends. At a
             // shared boundary, two adjacent pieces are both active for that instant.
             var ks = Voe.Entries.Where(o => o.Start <= ts && ts <= o.End).ToList();
-            foreach (var entriy in ks)
+            foreach (var entry in ks)
             {
-                if (entriy.TrackType == TrackType.Word)
+                if (entry.TrackType == TrackType.Word)
                 {
-                    var _word = Voe.Words.FirstOrDefault(o => o.Id == entriy.Id);
+                    var _word = Voe.Words.FirstOrDefault(o => o.Id == entry.Id);
                     _word.Show = true;
 
                 }
@@ -487,19 +487,19 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     // Offset into the clip is its In plus timeline time minus the clip's start.
                     // With In = 4 s, Start = 10 s and ts = 12.5 s, the player seeks to 6.5 s.
-                    var nst = entriy.In + (ts - entriy.Start);
+                    var nst = entry.In + (ts - entry.Start);
                     // MediaElement and player state are touched through the dispatcher because the
                     // caller may not be on the UI thread.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        Videos[entriy.Id].Visibility = Visibility.Visible;
-                        Videos[entriy.Id].Position = nst;
+                        Videos[entry.Id].Visibility = Visibility.Visible;
+                        Videos[entry.Id].Position = nst;
                         // Audio is only started while the timer runs. Scrubbing and frame stepping
                         // move the picture without sound.
                         if (_timer.IsEnabled)
                         {
-                            AudioPlayers[entriy.Id].Play(nst);
-                            AudioPlayers[entriy.Id].CPos = nst;
+                            AudioPlayers[entry.Id].Play(nst);
+                            AudioPlayers[entry.Id].CPos = nst;
                         }
                     });
 
@@ -718,7 +718,7 @@ namespace VELSAZO.Editor.ViewModels
                 // commands.
                 if (!VoeInit.Value)
                 {
-                    TimeLine100Comand.Execute(Application.Current.MainWindow.ActualWidth);
+                    TimeLine100Command.Execute(Application.Current.MainWindow.ActualWidth);
                     VoeInit.Value = true;
                 }
                 ActionStack.SaveState(EditAction.AddVideo, new List<Entry>() { entry.Clone() });
@@ -731,7 +731,7 @@ namespace VELSAZO.Editor.ViewModels
             IsDoing.Value = false;
         }
 
-        private async Task<MediaElement> VideoOpen(Entry entry, string uri, Visibility visbiliy = Visibility.Hidden)
+        private async Task<MediaElement> VideoOpen(Entry entry, string uri, Visibility visibility = Visibility.Hidden)
         {
             try
             {
@@ -739,7 +739,7 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     Tag = entry,
                     Name = entry.Id,
-                    Visibility = visbiliy,
+                    Visibility = visibility,
                     Position = entry.In
                 };
                 MediaVideo.Children.Add(media);
@@ -1037,7 +1037,7 @@ namespace VELSAZO.Editor.ViewModels
             Voe.Id = nvoe.Id;
             Voe.Name = nvoe.Name;
             Voe.Editing = true;
-            Voe.IniTimeLine();
+            Voe.InitTimeLine();
             for (int i = 0; i < nvoe.Videos.Count; i++)
             {
                 var video = nvoe.Videos[i];
@@ -1061,7 +1061,7 @@ namespace VELSAZO.Editor.ViewModels
             {
                 Voe.AddEntryWord(nvoe.Words[i]);
             }
-            TimeLine100Comand.Execute(Application.Current.MainWindow.ActualWidth);
+            TimeLine100Command.Execute(Application.Current.MainWindow.ActualWidth);
             VoeInit.Value = true;
         }
 
@@ -1322,7 +1322,7 @@ namespace VELSAZO.Editor.ViewModels
 
 
 
-        public ReactiveCommand<double> TimeLine100Comand { get; }
+        public ReactiveCommand<double> TimeLine100Command { get; }
         /// <summary>
         /// 适应界面大小变化
         /// </summary>

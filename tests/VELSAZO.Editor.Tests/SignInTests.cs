@@ -34,7 +34,7 @@ namespace VELSAZO.Editor.Tests
                 var user = JToken.Parse(polling).Value<JToken>("result");
                 UserConfig.Instance.OpenKey = user.Value<string>("open_key");
 
-                Assert.True(UrlHelp.GetUserInfon(user.Value<int>("user_id")));
+                Assert.True(UrlHelp.GetUserInfo(user.Value<int>("user_id")));
                 Assert.Equal($"用户{user.Value<int>("user_id")}", UserConfig.Instance.Nickname);
                 Assert.NotNull(UserConfig.Instance.Photo);
                 Assert.Equal(0, UserConfig.Instance.PackDay);
@@ -56,7 +56,7 @@ namespace VELSAZO.Editor.Tests
             {
                 UserConfig.Instance.Uid = 7;
                 Assert.False(UrlHelp.Get(UrlHelp.BaseUrl).Item1);
-                Assert.False(UrlHelp.GetUserInfon());
+                Assert.False(UrlHelp.GetUserInfo());
                 Assert.Null(UserConfig.Instance.Nickname);
             }
             finally

@@ -44,7 +44,7 @@ namespace VELSAZO.Editor.Tests
             var stored = Voe.LoadVoe().Single(o => o.Id == voe.Id);
             var opened = Voe.Empty;
             opened.Id = stored.Id;
-            opened.IniTimeLine();
+            opened.InitTimeLine();
             stored.Videos.ForEach(o => opened.AddEntryVideo(o, false));
             stored.Words.ToList().ForEach(opened.AddEntryWord);
             Voe.UpsertVoe(opened);
