@@ -32,21 +32,21 @@ namespace VELSAZO.Editor.ViewModels
 
         public List<string> ViewExportTypes { get; }
         public List<string> ViewVideoSize { get; }
-        public List<int> ViewVideoSpeed { get; }
+        public List<int> ViewVideoBitrate { get; }
         public List<int> ViewVideoFps { get; }
-        public ReactiveCollection<int> ViewAudioSpeed { get; }
-        public List<int> ViewAudioCy { get; }
+        public ReactiveCollection<int> ViewAudioBitrate { get; }
+        public List<int> ViewAudioSampleRate { get; }
         public ReactiveProperty<bool> IsVideo { get; }
-        public ReactiveProperty<bool> ShowAudioSpeed { get; }
+        public ReactiveProperty<bool> ShowAudioBitrate { get; }
         public ReactiveProperty<string> ExportType { get; }
         public ReactiveProperty<string> SaveName { get; }
         public ReactiveProperty<string> SavePath { get; }
         public ReactiveProperty<string> VideoSize { get; }
-        public ReactiveProperty<int> VideoSpeed { get; }
+        public ReactiveProperty<int> VideoBitrate { get; }
         public ReactiveProperty<int> VideoFps { get; }
         public ReactiveProperty<VideoQuality> Quality { get; }
-        public ReactiveProperty<int> AudioSpeed { get; }
-        public ReactiveProperty<int> AudioCy { get; }
+        public ReactiveProperty<int> AudioBitrate { get; }
+        public ReactiveProperty<int> AudioSampleRate { get; }
         public ReactiveProperty<int> Channel { get; }
         public ReactiveProperty<AudioType> AuType { get; }
 
@@ -70,22 +70,22 @@ namespace VELSAZO.Editor.ViewModels
                 "1920x1080"
             };
 
-            ViewVideoSpeed = new List<int>
+            ViewVideoBitrate = new List<int>
             {
                 1000,
                 1500, 2000, 3000, 4000, 5000, 6000, 7000, 8000, 10000, 16000, 40000, 80000
             };
 
             ViewVideoFps = new List<int> {10, 15, 20, 25, 30, 50, 60};
-            ViewAudioSpeed = new ReactiveCollection<int>
+            ViewAudioBitrate = new ReactiveCollection<int>
             {
                 48, 96, 128, 192, 256, 320
             };
 
-            ViewAudioCy = new List<int> {8000, 12000, 16000, 22050, 32000, 44100,48000};
+            ViewAudioSampleRate = new List<int> {8000, 12000, 16000, 22050, 32000, 44100,48000};
 
             IsVideo = new ReactiveProperty<bool>(true);
-            ShowAudioSpeed = new ReactiveProperty<bool>(true);
+            ShowAudioBitrate = new ReactiveProperty<bool>(true);
             ExportType = new ReactiveProperty<string>("MP4");
             // With IgnoreInitialValidationError the empty name shows no "必填" error until a value
             // changes or OK forces validation.
@@ -95,11 +95,11 @@ namespace VELSAZO.Editor.ViewModels
             // validation, without the initial-error suppression hiding an empty remembered path.
             SavePath.Value = Config.Instance.SavePath;
             VideoSize = new ReactiveProperty<string>("1920x1080");
-            VideoSpeed = new ReactiveProperty<int>(8000);
+            VideoBitrate = new ReactiveProperty<int>(8000);
             VideoFps = new ReactiveProperty<int>(30);
             Quality = new ReactiveProperty<VideoQuality>(VideoQuality.Fast);
-            AudioSpeed = new ReactiveProperty<int>(192);
-            AudioCy = new ReactiveProperty<int>(48000);
+            AudioBitrate = new ReactiveProperty<int>(192);
+            AudioSampleRate = new ReactiveProperty<int>(48000);
             Channel = new ReactiveProperty<int>(1);
             AuType = new ReactiveProperty<AudioType>(AudioType.MP3);
             CloseCommand = new ReactiveCommand();
@@ -129,47 +129,47 @@ namespace VELSAZO.Editor.ViewModels
                     // repeated selections of the same type from inserting a duplicate, and Remove
                     // on an absent value is a no-op, so switching back and forth leaves exactly
                     // one low entry.
-                    if (!ViewAudioSpeed.Contains(24))
+                    if (!ViewAudioBitrate.Contains(24))
                     {
-                        ViewAudioSpeed.Insert(0, 24);
+                        ViewAudioBitrate.Insert(0, 24);
                     }
-                    ViewAudioSpeed.Remove(16);
-                    ShowAudioSpeed.Value = true;
+                    ViewAudioBitrate.Remove(16);
+                    ShowAudioBitrate.Value = true;
                 }
                 else if (s == AudioType.MP3)
                 {
-                    if (!ViewAudioSpeed.Contains(16))
+                    if (!ViewAudioBitrate.Contains(16))
                     {
-                        ViewAudioSpeed.Insert(0, 16);
+                        ViewAudioBitrate.Insert(0, 16);
                     }
-                    ViewAudioSpeed.Remove(24);
-                    ShowAudioSpeed.Value = true;
+                    ViewAudioBitrate.Remove(24);
+                    ShowAudioBitrate.Value = true;
                 }
                 else
                 {
-                    // For any other audio type the bitrate list is hidden, but AudioSpeed keeps
+                    // For any other audio type the bitrate list is hidden, but AudioBitrate keeps
                     // its last value.
-                    ShowAudioSpeed.Value = false;
+                    ShowAudioBitrate.Value = false;
                 }
             });
 
             // Picking a quality overwrites any bitrate the user chose by hand, and it runs once at
-            // construction, so the initial Fast sets VideoSpeed to 8000 again. Any quality other
+            // construction, so the initial Fast sets VideoBitrate to 8000 again. Any quality other
             // than High or Fast maps to 10000.
             Quality.Subscribe(s =>
             {
                 if (s==VideoQuality.High)
                 {
-                    VideoSpeed.Value = 6000;  
+                    VideoBitrate.Value = 6000;  
                 }
                 else if (s== VideoQuality.Fast)
                 {
-                    VideoSpeed.Value = 8000;  
+                    VideoBitrate.Value = 8000;  
                 }
                 else
                 {
                     
-                    VideoSpeed.Value = 10000;  
+                    VideoBitrate.Value = 10000;  
                 }
             });
         }

@@ -1108,13 +1108,13 @@ namespace VELSAZO.Editor.ViewModels
                 {
                     var t = exVm.ExportType.Value.ToLower();
                     var file = Path.Combine(exVm.SavePath.Value, exVm.SaveName.Value + "." + t);
-                    await cVoe.ExportVideoAsync(file, exVm.ExportType.Value, exVm.VideoSize.Value, exVm.VideoSpeed.Value, exVm.VideoFps.Value);
+                    await cVoe.ExportVideoAsync(file, exVm.ExportType.Value, exVm.VideoSize.Value, exVm.VideoBitrate.Value, exVm.VideoFps.Value);
                 }
                 else
                 {
                     var t = exVm.AuType.Value.ToString().ToLower();
                     var file = Path.Combine(exVm.SavePath.Value, exVm.SaveName.Value + "." + t);
-                    await cVoe.ExportAudioAsync(file, exVm.AudioCy.Value, exVm.Channel.Value, exVm.AudioSpeed.Value);
+                    await cVoe.ExportAudioAsync(file, exVm.AudioSampleRate.Value, exVm.Channel.Value, exVm.AudioBitrate.Value);
                 }
             }
         }

@@ -18,23 +18,23 @@ namespace VELSAZO.Editor.Tests
         {
             var vm = new ExportViewModel();
             vm.Quality.Value = VideoQuality.High;
-            Assert.Equal(6000, vm.VideoSpeed.Value);
+            Assert.Equal(6000, vm.VideoBitrate.Value);
             vm.Quality.Value = VideoQuality.Fast;
-            Assert.Equal(8000, vm.VideoSpeed.Value);
+            Assert.Equal(8000, vm.VideoBitrate.Value);
         }
 
         [Fact]
         public void AudioTypeSwapsTheLowestBitrate()
         {
             var vm = new ExportViewModel();
-            Assert.Equal(16, vm.ViewAudioSpeed.First());
+            Assert.Equal(16, vm.ViewAudioBitrate.First());
             vm.AuType.Value = AudioType.WMA;
             vm.AuType.Value = AudioType.WMA;
-            Assert.Equal(new[] { 24, 48 }, vm.ViewAudioSpeed.Take(2));
-            Assert.DoesNotContain(16, vm.ViewAudioSpeed);
+            Assert.Equal(new[] { 24, 48 }, vm.ViewAudioBitrate.Take(2));
+            Assert.DoesNotContain(16, vm.ViewAudioBitrate);
             vm.AuType.Value = AudioType.MP3;
-            Assert.Equal(new[] { 16, 48 }, vm.ViewAudioSpeed.Take(2));
-            Assert.DoesNotContain(24, vm.ViewAudioSpeed);
+            Assert.Equal(new[] { 16, 48 }, vm.ViewAudioBitrate.Take(2));
+            Assert.DoesNotContain(24, vm.ViewAudioBitrate);
         }
 
         [Fact]
