@@ -53,10 +53,10 @@ namespace VELSAZO.Editor
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // ret is true only for the first process to create the mutex. Only that process goes
-            // on to start up.
-            mutex = new Mutex(true, "VO.Editor",out bool ret);
-            if (ret)
+            // createdNew is true only for the first process to create the mutex. Only that process
+            // goes on to start up.
+            mutex = new Mutex(true, "VO.Editor",out bool createdNew);
+            if (createdNew)
             {
                 base.OnStartup(e);
                 // Loading runs off the UI thread. A failure is sent back to the dispatcher, which
@@ -94,8 +94,7 @@ namespace VELSAZO.Editor
             int handle = FindWindow(null, "MainWindow");
             if (handle > 0)
             {
-                int hwnd = 1;
-                ShowWindowAsync(handle, hwnd);
+                ShowWindowAsync(handle, cmdShow: 1);
                 SetForegroundWindow(handle);
             }
             // A second instance exits before base.OnStartup, so it never creates a window.

@@ -136,17 +136,16 @@ namespace VELSAZO.Editor
 
         private void OnMediaStateChanged(object sender, MediaStateChangedEventArgs e)
         {
-            var mediaState =  e.MediaState;
             // Close and Stop both clear IsPlay; other states leave it as it is.
-            if (mediaState==MediaPlaybackState.Close||mediaState==MediaPlaybackState.Stop)
+            if (e.MediaState==MediaPlaybackState.Close||e.MediaState==MediaPlaybackState.Stop)
                 vm.IsPlay.Value = false;
         }
 
         #endregion
 
         bool isFullscreen = false;
-        GridLength oh1;
-        GridLength ow1;
+        GridLength timelineHeight;
+        GridLength optionsWidth;
 
         private void ToggleFullscreen(object sender, RoutedEventArgs e)
         {
@@ -160,8 +159,8 @@ namespace VELSAZO.Editor
                 WindowState = WindowState.Maximized;
                 // The timeline height and option column width are saved before collapsing so the
                 // else branch can restore them.
-                oh1 = timeliner.Height;
-                ow1 = optc.Width;
+                timelineHeight = timeliner.Height;
+                optionsWidth = optc.Width;
                 // Lifts the 600 height cap (and the 700 width cap below) so the preview can fill
                 // the screen.
                 optr.MaxHeight = double.PositiveInfinity;
@@ -183,10 +182,10 @@ namespace VELSAZO.Editor
                 // These fixed values must match MainWindow.xaml: 600, 700, 2 and margin
                 // 15,15,15,50.
                 optr.MaxHeight = 600;
-                timeliner.Height = oh1;
+                timeliner.Height = timelineHeight;
                 border1.Height = new GridLength(2);
                 playc.MaxWidth = 700;
-                optc.Width = ow1;
+                optc.Width = optionsWidth;
                 border2.Width = new GridLength(2);
                 mc.Margin = new Thickness(15, 15, 15, 50);
             }

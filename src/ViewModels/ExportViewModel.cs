@@ -202,8 +202,7 @@ namespace VELSAZO.Editor.ViewModels
         private void SelectPath()
         {
             FolderBrowserDialog dialog = new FolderBrowserDialog();
-            var r=dialog.ShowDialog();
-            if (r==System.Windows.Forms.DialogResult.OK)
+            if (dialog.ShowDialog()==System.Windows.Forms.DialogResult.OK)
             {
                 SavePath.Value = dialog.SelectedPath;
                 // The folder is saved to config only when the user confirms the browser dialog, so

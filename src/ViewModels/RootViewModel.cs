@@ -254,10 +254,10 @@ namespace VELSAZO.Editor.ViewModels
             TimeLine100Command = new ReactiveCommand<double>().WithSubscribe(w => TimeLine100(w));
 
             // Enabled only while not playing and an entry is selected.
-            var WordCommandEnabled = IsPlay.CombineLatest(SelectEntry, (play, entry) => !play && entry != null);
+            var entryCommandEnabled = IsPlay.CombineLatest(SelectEntry, (play, entry) => !play && entry != null);
 
-            CutApartCommand = WordCommandEnabled.ToAsyncReactiveCommand().WithSubscribe(()=> CutApartAsync());
-            EntityRemoveCommand = WordCommandEnabled.ToReactiveCommand().WithSubscribe(() => EntityRemove());
+            CutApartCommand = entryCommandEnabled.ToAsyncReactiveCommand().WithSubscribe(()=> CutApartAsync());
+            EntityRemoveCommand = entryCommandEnabled.ToReactiveCommand().WithSubscribe(() => EntityRemove());
 
             InitTimer();
             MessageBroker.Default.Subscribe<string>(s =>
@@ -428,12 +428,12 @@ namespace VELSAZO.Editor.ViewModels
             AudioStop();
             IsPlay.Value = _timer.IsEnabled;
         }
-        bool oldv = false;
+        bool wasPlaying = false;
         private void PsPreviewKeyDown()
         {
             // Remembers whether playback was running when a key went down on the slider, so key-up
             // can resume it.
-            oldv = _timer.IsEnabled;
+            wasPlaying = _timer.IsEnabled;
             _timer.Stop();
             AudioStop();
             IsPlay.Value = _timer.IsEnabled;
@@ -441,7 +441,7 @@ namespace VELSAZO.Editor.ViewModels
 
         private void PsPreviewKeyUp()
         {
-            if (oldv)
+            if (wasPlaying)
             {
                 _timer.Start();
                 playClock.Restart();
@@ -543,7 +543,7 @@ namespace VELSAZO.Editor.ViewModels
         #region 截图 
         private void Screenshots(Grid ui)
         {
-            if (!Directory.Exists(Path.Combine(Config.Instance.Screenshot))) Directory.CreateDirectory(Path.Combine(Config.Instance.Screenshot));
+            if (!Directory.Exists(Config.Instance.Screenshot)) Directory.CreateDirectory(Config.Instance.Screenshot);
             using (Stream fs = new FileStream(Path.GetFullPath(Path.Combine(Config.Instance.Screenshot, DateTime.Now.ToString("yyMMddhhmmssff") + ".png")), FileMode.Create))
             {
                 // The capture uses the grid's actual size truncated to whole pixels at 96 dpi.
@@ -552,7 +552,6 @@ namespace VELSAZO.Editor.ViewModels
                 var renderEncoder = new PngBitmapEncoder();
                 renderEncoder.Frames.Add(BitmapFrame.Create(renderBitmap));
                 renderEncoder.Save(fs);
-                fs.Dispose();
             }
             _toast.ShowSuccess("已保存到Screenshot目录");
         }
@@ -1161,8 +1160,7 @@ namespace VELSAZO.Editor.ViewModels
             else if (acstate.Cause == EditAction.AddWord)
             {
                 //删除文字
-                var w = (WordEntry)acstate.Entries[0];
-                Voe.RemoveEntry(w);
+                Voe.RemoveEntry(acstate.Entries[0]);
             }
             else if (acstate.Cause == EditAction.RemoveWord)
             {
@@ -1242,8 +1240,7 @@ namespace VELSAZO.Editor.ViewModels
             else if (acstate.Cause == EditAction.AddWord)
             {
                 //删除文字
-                var w = (WordEntry)acstate.Entries[0];
-                Voe.RemoveEntry(w);
+                Voe.RemoveEntry(acstate.Entries[0]);
             }
             else if (acstate.Cause == EditAction.RemoveWord)
             {
